@@ -1,0 +1,133 @@
+using FincasBox.Helpers;
+using FirebirdSql.Data.FirebirdClient;
+using MySql.Data.MySqlClient;
+using System;
+using System.Data.SqlClient;
+using System.Diagnostics;
+using System.Windows.Forms;
+using System.Net;
+using System.Management;
+using Microsoft.Win32;
+using System.Security.Cryptography;
+using System.Threading;
+using FincasBox.AD.PAB;
+using FincasBox.AD.PAB_Auto_Bak.Funciones;
+using System.ServiceProcess;
+using FincasBox.Caja;
+using FincasBox.AD.PAB_Auto_Bak;
+namespace FincasBox
+{
+    static class Program
+    {
+        public static string version = "61.103";
+        public static string postString = string.Format("user={0}&pass={1}&net={2}", "YOUR_USER", "YOUR_PASSWORD", "yes");
+        public static bool internet = false;
+        #region Variables_compartudas
+
+        public static string[,] TareasPendientes;
+        public static string userLogin = "";
+        public static string passLogin = "";
+        public static string user_id = "";
+        public static string cerrar2 = "no";
+        public static string admin_estate_id = "";
+        public static string admin_estate_user_id = "";
+        public static string form_prev_certipc = "";
+        public static string WebView2_Runtime_version = "";
+
+        public static string userDataFolder1 = "";
+        public static string userDataFolder2 = "";
+        public static string cierreDirecotFincasBox2 = "no";
+        public static string url_tickets = "";
+        public static string url_mail = "";
+        public static string url_agenda = "";
+        public static string url_manual = "";
+        public static string url_web = "";
+        public static string url_editor = "";
+
+        // edición FincasBox
+        public static string ruta_software = "";
+        public static string import = "";
+        public static string software = "";
+        public static string BackGroundWorkerFunction = "";
+        public static string username = "";
+        public static string password = "";
+        public static string group = "";
+        public static string documents_community_id = "";
+
+        //weltevan y admin_fincas
+        public static string bdWeltevan = "weltevan_fincas";
+        public static string bdFincas = "";
+
+
+        public static string server = "server=203.0.113.10; ";
+        public static string database = "database=";
+        public static string Uid = "; Uid=YOUR_DB_USER ;";
+        public static string pwd = "pwd=YOUR_DB_PASSWORD;";
+        /// <summary>
+        /// Static fields initialize in textual order, so this concatenation reads bdFincas while it
+        /// is still empty; assigning bdFincas later does not update sqlFincas.
+        /// </summary>
+        public static string sqlFincas = server + database + bdFincas + Uid + pwd;
+        public static string sqlWeltevan = server + database + bdWeltevan + Uid + pwd;
+        #endregion
+
+        #region Abrir FincasBox
+        [System.Runtime.InteropServices.DllImport("user32", EntryPoint = "RegisterWindowMessage")]
+        public static extern int RegisterWindowMessage(string message);
+
+        [System.Runtime.InteropServices.DllImport("user32", EntryPoint = "PostMessage")]
+        public static extern bool PostMessage(IntPtr hwnd, int msg, IntPtr wparam, IntPtr lparam);
+        #endregion
+        [STAThread]
+        static void Main()
+        {
+            // Runs before the single-copy check, so the internet flag is set even for a copy that
+            // exits immediately.
+            AccesoInternet();
+            Application.EnableVisualStyles();
+            Application.SetCompatibleTextRenderingDefault(false);
+            bool firstTime;
+            // The named mutex is held by the first copy until Login closes; any later launch gets
+            // firstTime false and only signals instead of opening a second window.
+            Mutex mutex = new Mutex(true, "FincasBox", out firstTime);
+            if (firstTime)
+            {
+                Application.EnableVisualStyles();
+                Application.SetCompatibleTextRenderingDefault(false);
+                Application.Run(new Login());
+                // Release must come from the same thread that created the mutex, which holds here
+                // because Application.Run blocks on the main thread.
+                mutex.ReleaseMutex();
+            }
+            else
+            {
+                int msg = RegisterWindowMessage("WM_MI_MENSAJE");
+                // 0xffff is HWND_BROADCAST, so every top-level window receives the registered
+                // message; the running copy must listen for the same "WM_MI_MENSAJE" name to
+                // react.
+                PostMessage((IntPtr)0xffff, msg, IntPtr.Zero, IntPtr.Zero);
+            }
+        }
+        /// <summary>
+        /// Sets the shared internet flag as well as returning it; any exception, including a
+        /// timeout, means offline.
+        /// </summary>
+        static bool AccesoInternet()
+        {
+            try
+            {
+                // Only DNS resolution is tested; a resolved name counts as online even if no
+                // connection can be made, and the returned entry is unused.
+                System.Net.IPHostEntry i = System.Net.Dns.GetHostEntry("connectivity.example");
+                internet = true;
+                return true;
+            }
+            catch (Exception ex)
+            {
+                System.Diagnostics.Debug.WriteLine(ex);
+                internet = false;
+                return false;
+            }
+        }
+    }
+}
