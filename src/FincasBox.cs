@@ -13,7 +13,6 @@ using System.Security.Cryptography.X509Certificates;
 using System.Diagnostics;
 using System.Net;
 using RestSharp;
-using AutoUpdaterDotNET;
 using Syroot.Windows.IO;
 using Newtonsoft.Json;
 
@@ -276,17 +275,17 @@ namespace FincasBox
 
         private void installUkcbox()
         {
-            if (!System.IO.File.Exists(@"C:\Alsanex\UkcBox\UkcBox.exe"))
+            if (!System.IO.File.Exists(Program.ukcbox_exe))
             {
                 WebClient webClient = new WebClient();
                 //Remote Url and Local File name
-                string remoteURL = "https://homepage.example/net/install_ukcbox.exe";
-                webClient.DownloadFile(remoteURL, @"C:\Alsanex\\FincasBox\\install_ukcbox.exe");
+                string remoteURL = Program.url_install_ukcbox;
+                webClient.DownloadFile(remoteURL, Program.ukcbox_instalador);
 
-                if (System.IO.File.Exists(@"C:\Alsanex\FincasBox\install_ukcBox.exe"))
+                if (System.IO.File.Exists(Program.ukcbox_instalador))
                 {
-                    Process.Start(@"C:\Alsanex\\FincasBox\\install_ukcbox.exe").WaitForExit();
-                    System.IO.File.Delete(@"C:\Alsanex\FincasBox\install_ukcBox.exe");
+                    Process.Start(Program.ukcbox_instalador).WaitForExit();
+                    System.IO.File.Delete(Program.ukcbox_instalador);
                 }
             }
         }
@@ -492,7 +491,7 @@ namespace FincasBox
                     proc21.Arguments = QuoteArgument(admin_estate_id) + " " + QuoteArgument(file) + " " + QuoteArgument(pass_file) + " " + QuoteArgument(url) + " " + QuoteArgument(cn);
                     proc21.CreateNoWindow = true;
                     proc21.WindowStyle = ProcessWindowStyle.Hidden;
-                    proc21.FileName = @"C:\Alsanex\UkcBox\UkcBox.exe";
+                    proc21.FileName = Program.ukcbox_exe;
                     Process.Start(proc21);
                     break;
 
@@ -770,7 +769,7 @@ namespace FincasBox
                     e.Cancel = true;
                 }
             }
-            else
+            else if (e.CloseReason != CloseReason.ApplicationExitCall)
             {
                 e.Cancel = true;
             }
@@ -804,7 +803,7 @@ namespace FincasBox
 
                 store.Close();
 
-                string local_carpeta_cert_pfx = @"C:\Alsanex\\_Certificados_pfx\\";
+                string local_carpeta_cert_pfx = Program.carpeta_certificados;
 
                 if (!Directory.Exists(local_carpeta_cert_pfx))
                 {
@@ -813,18 +812,18 @@ namespace FincasBox
 
                 WebClient webClient = new WebClient();
                 //Remote Url and Local File name
-                string remoteURL = "http://portal.example/tmp_cer/";
-                webClient.DownloadFile(remoteURL + admin_estate_id + "_" + file, @"C:\Alsanex\\_Certificados_pfx\\" + file);
+                string remoteURL = Program.url_tmp_cer;
+                webClient.DownloadFile(remoteURL + admin_estate_id + "_" + file, local_carpeta_cert_pfx + file);
 
 
                 X509Certificate2 certificado2 = new X509Certificate2();
-                certificado2 = new X509Certificate2(@"C:\Alsanex\\_Certificados_pfx\\" + file, pass_file, X509KeyStorageFlags.Exportable | X509KeyStorageFlags.PersistKeySet);
+                certificado2 = new X509Certificate2(local_carpeta_cert_pfx + file, pass_file, X509KeyStorageFlags.Exportable | X509KeyStorageFlags.PersistKeySet);
 
                 X509Store store2 = new X509Store(StoreLocation.CurrentUser);
                 store2.Open(OpenFlags.ReadWrite);
                 store2.Add(certificado2);
                 store2.Close();
-                System.IO.File.Delete(@"C:\Alsanex\\_Certificados_pfx\\" + file);
+                System.IO.File.Delete(local_carpeta_cert_pfx + file);
 
                 return "Certificado " + id + " con Sn: " + sn + " se há instalado correctamente en este equipo";
             }

@@ -156,16 +156,16 @@ namespace FincasBox
 
         private void installUkcbox()
         {
-            if (!File.Exists(@"C:\Alsanex\UkcBox\UkcBox.exe"))
+            if (!File.Exists(Program.ukcbox_exe))
             {
                 WebClient wc = new WebClient();
-                string uri_file1 = "https://site.example/net/install_ukcbox.exe";
-                wc.DownloadFile(uri_file1, "C:\\Alsanex\\\\BoxFirma\\\\install_ukcbox.exe");
-                if (System.IO.File.Exists(@"C:\\Alsanex\BoxFirma\install_ukcBox.exe"))
+                string uri_file1 = Program.url_install_ukcbox;
+                wc.DownloadFile(uri_file1, Program.ukcbox_instalador);
+                if (System.IO.File.Exists(Program.ukcbox_instalador))
                 {
-                    Process p_install_ukcbox = Process.Start("C:\\Alsanex\\\\BoxFirma\\\\install_ukcbox.exe");
+                    Process p_install_ukcbox = Process.Start(Program.ukcbox_instalador);
                     p_install_ukcbox.WaitForExit(); //esperamos a que termine
-                    System.IO.File.Delete(@"C:\Alsanex\BoxFirma\install_ukcBox.exe");
+                    System.IO.File.Delete(Program.ukcbox_instalador);
                 }
             }
         }
@@ -208,7 +208,7 @@ namespace FincasBox
 
 		private void WebView22_WebMessageReceived(object sender, CoreWebView2WebMessageReceivedEventArgs e){
             
-			FincasBox.FincasBox2.JsonObject productJson = JsonConvert.DeserializeObject<FincasBox.FincasBox2.JsonObject>(e.WebMessageAsJson);
+			FincasBox2.JsonObject productJson = JsonConvert.DeserializeObject<FincasBox2.JsonObject>(e.WebMessageAsJson);
 			Debug.WriteLine(productJson.key);
             string sn = "";  string cn = ""; string admin_estate_id = "";
             string file = ""; string pass_file = ""; string id = ""; string alert = "";
@@ -236,7 +236,7 @@ namespace FincasBox
                     start.Arguments = QuoteArgument(admin_estate_id) + " " + QuoteArgument(file) + " " + QuoteArgument(pass_file) + " " + QuoteArgument(url) + " " + QuoteArgument(cn);   //estas se envian como parametros args[0], args[1]...
                     start.CreateNoWindow = true;
                     start.WindowStyle = ProcessWindowStyle.Hidden;
-                    start.FileName = @"C:\Alsanex\UkcBox\UkcBox.exe";
+                    start.FileName = Program.ukcbox_exe;
                     Process.Start(start);
                     break;
                 case "net_agenda":
@@ -634,7 +634,7 @@ namespace FincasBox
             catch (Exception e1)
             {
                 store.Close();
-                string folder = "C:\\Alsanex\\\\_Certificados_pfx\\\\";
+                string folder = Program.carpeta_certificados;
                 if (!Directory.Exists(folder))
                 {
                     Directory.CreateDirectory(folder);
@@ -643,7 +643,7 @@ namespace FincasBox
                 string rutaFichero = RutaDentroDeCarpeta(folder, file);
 
                 WebClient wc = new WebClient();
-                string uri_file1 = "https://portal.example/tmp_cer/";
+                string uri_file1 = Program.url_tmp_cer;
                 
                 wc.DownloadFile(uri_file1 + admin_estate_id + "_" + file, rutaFichero);
 

@@ -120,7 +120,7 @@ namespace FincasBox
 			if (Program.import == "comunidades")
 			{
 
-				string newpath = "C:\\Alsanex\\Comunbox\\Importados\\GesFincas\\";
+				string newpath = Program.carpeta_importados_gesfincas;
 				if (!Directory.Exists(newpath)) Directory.CreateDirectory(newpath);
 
 				bool todos_existen = true;
@@ -299,12 +299,12 @@ namespace FincasBox
 			}
 			if (Program.import == "proveedores")
 			{
-				string newpath = "C:\\Alsanex\\Comunbox\\Importados\\GesFincas\\";
+				string newpath = Program.carpeta_importados_gesfincas;
 				if (!Directory.Exists(newpath)) Directory.CreateDirectory(newpath);
 
 				// The supplier files are read from a fixed folder, not from Program.ruta_software.
-				File.Copy("C:\\IesaPrgs\\Gesfincas\\DATOS\\persocon.dbf", newpath + "\\persocon.dbf", true);
-				File.Copy("C:\\IesaPrgs\\Gesfincas\\DATOS\\persocon.fpt", newpath + "\\persocon.fpt", true);
+				File.Copy(Program.carpeta_datos_gesfincas + "persocon.dbf", newpath + "\\persocon.dbf", true);
+				File.Copy(Program.carpeta_datos_gesfincas + "persocon.fpt", newpath + "\\persocon.fpt", true);
 				
 				Importar.bw.ReportProgress(5);
 				importar_tabla(newpath, "persocon", "no", "0", null, null);

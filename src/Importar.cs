@@ -10,7 +10,6 @@ using MySql.Data.MySqlClient;
 using RestSharp;
 
 using Newtonsoft.Json;
-using Syroot.KnownFolders;
 using System.Security.Cryptography;
 
 namespace FincasBox
@@ -249,7 +248,7 @@ namespace FincasBox
         {
 
 
-            var url = "https://app.example/net/ImportData/GetSoftwareUser";
+            var url = Program.url_importdata + "GetSoftwareUser";
             var client = new RestClient(url);
             var request = new RestRequest("resource/{id}", Method.POST);
             // On a POST, RestSharp sends this as a form field in the body.
@@ -414,7 +413,7 @@ namespace FincasBox
         {
             // Registramos el software del usuario en la base de datos
 
-            var url = "https://app.example/net/ImportData/PutSoftwareUser";
+            var url = Program.url_importdata + "PutSoftwareUser";
             var client = new RestClient(url);
             var request = new RestRequest("resource/{id}", Method.POST);
 

@@ -1,4 +1,3 @@
-using FincasBox.Helpers;
 using FirebirdSql.Data.FirebirdClient;
 using MySql.Data.MySqlClient;
 using System;
@@ -10,11 +9,8 @@ using System.Management;
 using Microsoft.Win32;
 using System.Security.Cryptography;
 using System.Threading;
-using FincasBox.AD.PAB;
-using FincasBox.AD.PAB_Auto_Bak.Funciones;
 using System.ServiceProcess;
-using FincasBox.Caja;
-using FincasBox.AD.PAB_Auto_Bak;
+using System.Configuration;
 namespace FincasBox
 {
     static class Program
@@ -56,19 +52,27 @@ namespace FincasBox
 
         //weltevan y admin_fincas
         public static string bdWeltevan = "weltevan_fincas";
-        public static string bdFincas = "";
+        public static string bdFincas = ConfigurationManager.AppSettings["bdFincas"];
+        public static string bdComunbox = ConfigurationManager.AppSettings["bdComunbox"];
 
 
-        public static string server = "server=203.0.113.10; ";
+        public static string server = "server=" + ConfigurationManager.AppSettings["servidor"] + "; ";
         public static string database = "database=";
         public static string Uid = "; Uid=YOUR_DB_USER ;";
         public static string pwd = "pwd=YOUR_DB_PASSWORD;";
-        /// <summary>
-        /// Static fields initialize in textual order, so this concatenation reads bdFincas while it
-        /// is still empty; assigning bdFincas later does not update sqlFincas.
-        /// </summary>
         public static string sqlFincas = server + database + bdFincas + Uid + pwd;
         public static string sqlWeltevan = server + database + bdWeltevan + Uid + pwd;
+        public static string sqlComunbox = server + database + bdComunbox + Uid + pwd;
+
+        // Direcciones y carpetas de App.config
+        public static string url_importdata = ConfigurationManager.AppSettings["url_importdata"];
+        public static string url_tmp_cer = ConfigurationManager.AppSettings["url_tmp_cer"];
+        public static string url_install_ukcbox = ConfigurationManager.AppSettings["url_install_ukcbox"];
+        public static string carpeta_certificados = ConfigurationManager.AppSettings["carpeta_certificados"];
+        public static string ukcbox_exe = ConfigurationManager.AppSettings["ukcbox_exe"];
+        public static string ukcbox_instalador = ConfigurationManager.AppSettings["ukcbox_instalador"];
+        public static string carpeta_importados_gesfincas = ConfigurationManager.AppSettings["carpeta_importados_gesfincas"];
+        public static string carpeta_datos_gesfincas = ConfigurationManager.AppSettings["carpeta_datos_gesfincas"];
         #endregion
 
         #region Abrir FincasBox
