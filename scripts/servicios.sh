@@ -13,3 +13,22 @@ mysql -e "CREATE DATABASE IF NOT EXISTS comunbox; CREATE DATABASE IF NOT EXISTS 
   GRANT ALL ON *.* TO 'YOUR_DB_USER'@'localhost'; GRANT ALL ON *.* TO 'YOUR_DB_USER'@'127.0.0.1';"
 mysql comunbox < sql/comunbox.sql
 mysql comunbox -e "INSERT IGNORE INTO users (username, pass, user_group_id) VALUES ('admin_demo', '<password>', 11)"
+service firebird3.0 status >/dev/null 2>&1 || service firebird3.0 start >/dev/null
+# The Access driver under the name the code asks for (CfinH).
+odbcinst -q -d -n "Microsoft Access Driver (*.mdb)" >/dev/null 2>&1 || odbcinst -i -d -r >/dev/null <<ODBC
+[Microsoft Access Driver (*.mdb)]
+Description=MDB Tools ODBC driver
+Driver=$(dpkg -L odbc-mdbtools | grep '/libmdbodbc\.so$')
+ODBC
+# The portal's web service and the signing program (stubs/), at the addresses App.mono.config names.
+mkdir -p bin/stubs /tmp/fincasbox/portal /tmp/fincasbox/UkcBox
+mcs -nologo -out:bin/stubs/Portal.exe -r:System.Web -r:System.Web.Extensions stubs/Portal/Portal.cs
+mcs -nologo -out:bin/stubs/UkcBox.exe stubs/UkcBox/UkcBox.cs
+cp bin/stubs/UkcBox.exe /tmp/fincasbox/UkcBox/UkcBox.exe
+cp bin/stubs/UkcBox.exe /tmp/fincasbox/portal/install_ukcbox.exe
+if ! (exec 3<>/dev/tcp/127.0.0.1/8765) 2>/dev/null; then
+    nohup mono bin/stubs/Portal.exe 8765 /tmp/fincasbox/portal >/tmp/fincasbox/portal.log 2>&1 &
+    sleep 2
+fi
+# This user's certificate store (Windows always has one).
+mkdir -p ~/.config/.mono/certs/MY

@@ -136,7 +136,7 @@ namespace Microsoft.Web.WebView2.WinForms
     public class WebView2 : Control, ISupportInitialize
     {
         readonly TextBox box = new TextBox { Dock = DockStyle.Top };
-        readonly Label page = new Label { Dock = DockStyle.Fill, TextAlign = ContentAlignment.MiddleCenter };
+        readonly Label page = new Label { Dock = DockStyle.Fill, TextAlign = ContentAlignment.MiddleCenter, UseMnemonic = false };
         internal readonly ListBox downloads = new ListBox { Dock = DockStyle.Bottom, Visible = false };
         Uri source;
 
