@@ -95,6 +95,8 @@ namespace FincasBox.Tests
             Form[] abiertas;
             try { abiertas = formularios.Cast<Form>().ToArray(); }
             catch (InvalidOperationException) { return; }
+            // Mono shows a dialog again in the same window: answered once hidden, it counts anew.
+            vistos.RemoveWhere(v => !v.Visible);
             foreach (Form f in abiertas)
             {
                 string tipo = f.GetType().FullName;
