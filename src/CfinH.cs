@@ -2,7 +2,6 @@ using System;
 using System.Windows.Forms;
 using System.Data.Odbc;
 using System.Data;
-using MySql.Data.MySqlClient;
 
 namespace FincasBox
 {
@@ -60,8 +59,8 @@ namespace FincasBox
             return "Driver={Microsoft Access Driver (*.mdb)};DBQ=" + strFileName;
         }
         /// <summary>
-        /// Copies one Access table into z_cfinh_&lt;name&gt; in MySQL, dropped and rebuilt, a
-        /// text column per source column plus admin_estate_id. A pending cancel skips it.
+        /// Copies one Access table into z_cfinh_&lt;name&gt; in MySQL, as NetFincas does. A pending
+        /// cancel skips it.
         /// </summary>
         public static void importar_tabla(string strFileName, string strTable)
         {
@@ -71,65 +70,12 @@ namespace FincasBox
             }
             else
             {
-                borrar_datos_tabla(strTable);
                 DataTable table = new DataTable();
                 OdbcConnection cnHour = new OdbcConnection(cadena(strFileName));
                 cnHour.Open();
                 new OdbcDataAdapter("SELECT * FROM [" + strTable + "]", cnHour).Fill(table);
                 cnHour.Close();
-                string variableMysqlCrear = "";
-                string variableMysql = "";
-                string variableInsert = "";
-                for (int i = 0; i < table.Columns.Count; i++)
-                {
-                    variableMysqlCrear += "`" + table.Columns[i].ColumnName + "` TEXT, ";
-                    variableMysql += "`" + table.Columns[i].ColumnName + "`, ";
-                    variableInsert += "@p" + i + ", ";
-                }
-                using (MySqlConnection connection = new MySqlConnection(Program.sqlFincas))
-                {
-                    connection.Open();
-                    new MySqlCommand("CREATE TABLE `z_cfinh_" + strTable + "` (" + variableMysqlCrear + "admin_estate_id VARCHAR(50))", connection).ExecuteNonQuery();
-                    foreach (DataRow row in table.Rows)
-                    {
-                        MySqlCommand command = new MySqlCommand("INSERT INTO `z_cfinh_" + strTable + "` (" + variableMysql + "admin_estate_id) VALUES (" + variableInsert + "@admin_estate_id)", connection);
-                        for (int i = 0; i < table.Columns.Count; i++)
-                        {
-                            command.Parameters.AddWithValue("@p" + i, row[i]);
-                        }
-                        // Every imported row is tagged with the administrator it belongs to.
-                        command.Parameters.AddWithValue("@admin_estate_id", Program.admin_estate_id);
-                        command.CommandTimeout = 0;
-                        command.ExecuteNonQuery();
-                    }
-                }
-            }
-        }
-        /// <summary>
-        /// Drops the whole target table when it exists.
-        /// </summary>
-        private static void borrar_datos_tabla(string tabla)
-        {
-            if (existe_tabla(tabla))
-            {
-                using (MySqlConnection connection = new MySqlConnection(Program.sqlFincas))
-                {
-                    connection.Open();
-                    new MySqlCommand("DROP TABLE `z_cfinh_" + tabla + "`", connection).ExecuteNonQuery();
-                }
-            }
-        }
-        private static bool existe_tabla(String Table)
-        {
-            string query = "SELECT COUNT(*) FROM information_schema.tables " +
-            "WHERE table_schema = @schema AND table_name = @tabla";
-            using (MySqlConnection con = new MySqlConnection(Program.sqlFincas))
-            {
-                MySqlCommand cmd = new MySqlCommand(query, con);
-                cmd.Parameters.AddWithValue("@schema", Program.bdFincas);
-                cmd.Parameters.AddWithValue("@tabla", "z_cfinh_" + Table);
-                con.Open();
-                return Convert.ToInt32(cmd.ExecuteScalar()) == 1;
+                NetFincas.guardar_tabla(table, "z_cfinh_" + strTable);
             }
         }
         protected override void Dispose(bool disposing)

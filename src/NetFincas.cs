@@ -23,21 +23,23 @@ namespace FincasBox
         /// </summary>
         public static void ImportarDatos()
         {
-            importar_tablas();
+            importar_tablas("Dat.IB", "z_netfincas_");
         }
         public static void ImportarGestion()
         {
-            importar_tablas();
+            importar_tablas("Dat.IB", "z_netfincas_");
         }
         public static void ImportarContabilidad()
         {
-            importar_tablas();
+            importar_tablas("Dat.IB", "z_netfincas_");
         }
-        private static void importar_tablas()
+        /// <summary>
+        /// Imports every user table of the Firebird database nombre (Dat.IB here, fincasbd for
+        /// Aplifisa) in Program.ruta_software into prefijo + table.
+        /// </summary>
+        internal static void importar_tablas(string nombre, string prefijo)
         {
-            string rutaSoft = Program.ruta_software; //ruta de NetFincas
-            string nombre = "Dat.IB"; //nombre del fichero de Datos de NetFincas
-            string strFileName = rutaSoft + @"\\" + nombre; //Path de la bbdd Dat.IB
+            string strFileName = Program.ruta_software + @"\\" + nombre; //Path de la bbdd
             Importar.bw.ReportProgress(1);
             DataTable tablas = new DataTable();
             using (FbConnection cn = new FbConnection(cadena(strFileName)))
@@ -47,7 +49,7 @@ namespace FincasBox
             // Progress rises evenly from 1 to 100 across the tables.
             for (int i = 0; i < tablas.Rows.Count; i++)
             {
-                importar_tabla(strFileName, (string)tablas.Rows[i][0]);
+                importar_tabla(strFileName, (string)tablas.Rows[i][0], prefijo);
                 Importar.bw.ReportProgress(1 + 99 * (i + 1) / tablas.Rows.Count);
             }
             Importar.bw.ReportProgress(100);
@@ -60,10 +62,9 @@ namespace FincasBox
             return @"User=SYSDBA;Password=masterkey;Database=" + strFileName + @";DataSource=localhost;Port=3050;Dialect=3;Charset=NONE;Role=;Connection lifetime=1500;Pooling=true;MinPoolSize=0;MaxPoolSize=50;Packet Size=8192;ServerType=0; ConnectionTimeout=1500";
         }
         /// <summary>
-        /// Copies one Firebird table into z_netfincas_&lt;name&gt; in MySQL, dropped and rebuilt, a
-        /// text column per source column plus admin_estate_id. A pending cancel skips it.
+        /// Copies one Firebird table into prefijo + its name in MySQL. A pending cancel skips it.
         /// </summary>
-        public static void importar_tabla(string strFileName, string strTable)
+        public static void importar_tabla(string strFileName, string strTable, string prefijo)
         {
             if (Importar.bw.CancellationPending)
             {
@@ -71,55 +72,63 @@ namespace FincasBox
             }
             else
             {
-                borrar_datos_tabla(strTable);
                 DataTable table = new DataTable();
                 using (FbConnection cnHour = new FbConnection(cadena(strFileName)))
                 {
                     new FbDataAdapter("SELECT * FROM \"" + strTable + "\"", cnHour).Fill(table);
                 }
-                string variableMysqlCrear = "";
-                string variableMysql = "";
-                string variableInsert = "";
-                for (int i = 0; i < table.Columns.Count; i++)
+                guardar_tabla(table, prefijo + strTable);
+            }
+        }
+        /// <summary>
+        /// The MySQL side of the NetFincas, Aplifisa and CfinH imports: tablaMysql is dropped and
+        /// rebuilt, a text column per source column plus admin_estate_id.
+        /// </summary>
+        internal static void guardar_tabla(DataTable table, string tablaMysql)
+        {
+            borrar_datos_tabla(tablaMysql);
+            string variableMysqlCrear = "";
+            string variableMysql = "";
+            string variableInsert = "";
+            for (int i = 0; i < table.Columns.Count; i++)
+            {
+                variableMysqlCrear += "`" + table.Columns[i].ColumnName + "` TEXT, ";
+                variableMysql += "`" + table.Columns[i].ColumnName + "`, ";
+                variableInsert += "@p" + i + ", ";
+            }
+            using (MySqlConnection connection = new MySqlConnection(Program.sqlFincas))
+            {
+                connection.Open();
+                new MySqlCommand("CREATE TABLE `" + tablaMysql + "` (" + variableMysqlCrear + "admin_estate_id VARCHAR(50))", connection).ExecuteNonQuery();
+                foreach (DataRow row in table.Rows)
                 {
-                    variableMysqlCrear += "`" + table.Columns[i].ColumnName + "` TEXT, ";
-                    variableMysql += "`" + table.Columns[i].ColumnName + "`, ";
-                    variableInsert += "@p" + i + ", ";
-                }
-                using (MySqlConnection connection = new MySqlConnection(Program.sqlFincas))
-                {
-                    connection.Open();
-                    new MySqlCommand("CREATE TABLE `z_netfincas_" + strTable + "` (" + variableMysqlCrear + "admin_estate_id VARCHAR(50))", connection).ExecuteNonQuery();
-                    foreach (DataRow row in table.Rows)
+                    MySqlCommand command = new MySqlCommand("INSERT INTO `" + tablaMysql + "` (" + variableMysql + "admin_estate_id) VALUES (" + variableInsert + "@admin_estate_id)", connection);
+                    for (int i = 0; i < table.Columns.Count; i++)
                     {
-                        MySqlCommand command = new MySqlCommand("INSERT INTO `z_netfincas_" + strTable + "` (" + variableMysql + "admin_estate_id) VALUES (" + variableInsert + "@admin_estate_id)", connection);
-                        for (int i = 0; i < table.Columns.Count; i++)
-                        {
-                            command.Parameters.AddWithValue("@p" + i, row[i]);
-                        }
-                        // Every imported row is tagged with the administrator it belongs to.
-                        command.Parameters.AddWithValue("@admin_estate_id", Program.admin_estate_id);
-                        command.CommandTimeout = 0;
-                        command.ExecuteNonQuery();
+                        command.Parameters.AddWithValue("@p" + i, row[i]);
                     }
+                    // Every imported row is tagged with the administrator it belongs to.
+                    command.Parameters.AddWithValue("@admin_estate_id", Program.admin_estate_id);
+                    command.CommandTimeout = 0;
+                    command.ExecuteNonQuery();
                 }
             }
         }
         /// <summary>
         /// Drops the whole target table when it exists.
         /// </summary>
-        private static void borrar_datos_tabla(string tabla)
+        private static void borrar_datos_tabla(string tablaMysql)
         {
-            if (existe_tabla(tabla))
+            if (existe_tabla(tablaMysql))
             {
                 using (MySqlConnection connection = new MySqlConnection(Program.sqlFincas))
                 {
                     connection.Open();
-                    new MySqlCommand("DROP TABLE `z_netfincas_" + tabla + "`", connection).ExecuteNonQuery();
+                    new MySqlCommand("DROP TABLE `" + tablaMysql + "`", connection).ExecuteNonQuery();
                 }
             }
         }
-        private static bool existe_tabla(String Table)
+        private static bool existe_tabla(String tablaMysql)
         {
             string query = "SELECT COUNT(*) FROM information_schema.tables " +
             "WHERE table_schema = @schema AND table_name = @tabla";
@@ -127,7 +136,7 @@ namespace FincasBox
             {
                 MySqlCommand cmd = new MySqlCommand(query, con);
                 cmd.Parameters.AddWithValue("@schema", Program.bdFincas);
-                cmd.Parameters.AddWithValue("@tabla", "z_netfincas_" + Table);
+                cmd.Parameters.AddWithValue("@tabla", tablaMysql);
                 con.Open();
                 return Convert.ToInt32(cmd.ExecuteScalar()) == 1;
             }

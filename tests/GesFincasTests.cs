@@ -25,9 +25,8 @@ namespace FincasBox.Tests
             foreach (string d in new[] { ruta, Program.carpeta_importados_gesfincas, Program.carpeta_datos_gesfincas })
                 if (Directory.Exists(d)) Directory.Delete(d, true);
             Directory.CreateDirectory(ruta);
-            foreach (string t in Lista("SELECT table_name FROM information_schema.tables WHERE table_schema = DATABASE() AND table_name LIKE 'z\\_gesfincas\\_%'"))
-                Lista("DROP TABLE " + t);
-            Program.software = "GesFincas";
+            foreach (string t in ImportsTests.Lista("SELECT table_name FROM information_schema.tables WHERE table_schema = DATABASE() AND table_name LIKE 'z\\_gesfincas\\_%'"))
+                ImportsTests.Lista("DROP TABLE " + t);
             Program.ruta_software = ruta;
             Program.admin_estate_id = "5";
         }
@@ -36,13 +35,13 @@ namespace FincasBox.Tests
         public void Datos_comunidades_copia_los_ficheros_e_importa_cada_tabla()
         {
             Datos();
-            Assert.StartsWith("Importación de Datos Completada", Importa("ImportarDatos", "comunidades"));
+            Assert.StartsWith("Importación de Datos Completada", ImportsTests.Importa("GesFincas", "ImportarDatos", "comunidades"));
             Assert.Empty(Ui.LeerMensajes());
             Assert.All(ficheros, f => Assert.True(File.Exists(Program.carpeta_importados_gesfincas + f), f));
-            Assert.All(ficheros.Where(f => f.EndsWith(".dbf")), f => Assert.Single(Lista("SELECT * FROM z_gesfincas_" + f.Replace(".dbf", ""))));
-            Assert.Equal(new[] { "1|Ñandú|nota|5" }, Lista("SELECT CONCAT_WS('|', numcomu, nombre, obs, admin_estate_id) FROM z_gesfincas_comuni"));
+            Assert.All(ficheros.Where(f => f.EndsWith(".dbf")), f => Assert.Single(ImportsTests.Lista("SELECT * FROM z_gesfincas_" + f.Replace(".dbf", ""))));
+            Assert.Equal(new[] { "1|Ñandú|nota|5" }, ImportsTests.Lista("SELECT CONCAT_WS('|', numcomu, nombre, obs, admin_estate_id) FROM z_gesfincas_comuni"));
             // ctasnif's name holds "ctas", so it keeps only the 430/410 accounts.
-            Assert.Equal(new[] { "4300001" }, Lista("SELECT codcuenta FROM z_gesfincas_ctasnif"));
+            Assert.Equal(new[] { "4300001" }, ImportsTests.Lista("SELECT codcuenta FROM z_gesfincas_ctasnif"));
         }
 
         [Fact]
@@ -51,10 +50,10 @@ namespace FincasBox.Tests
             Datos();
             File.Delete(ruta + "/derramas.dbf");
             File.Delete(ruta + "/devuelto.dbf");
-            Assert.StartsWith("Importación de Datos Completada", Importa("ImportarDatos", "comunidades"));
+            Assert.StartsWith("Importación de Datos Completada", ImportsTests.Importa("GesFincas", "ImportarDatos", "comunidades"));
             Assert.Equal(new[] { "No exite fichero: " + ruta + "\\derramas.dbf", "Error: no exite fichero: " + ruta + "\\devuelto.dbf" }, Ui.LeerMensajes());
-            Assert.Empty(Lista("SHOW TABLES LIKE 'z\\_gesfincas\\_de%'"));
-            Assert.Single(Lista("SELECT * FROM z_gesfincas_grupos"));
+            Assert.Empty(ImportsTests.Lista("SHOW TABLES LIKE 'z\\_gesfincas\\_de%'"));
+            Assert.Single(ImportsTests.Lista("SELECT * FROM z_gesfincas_grupos"));
         }
 
         [Fact]
@@ -62,10 +61,10 @@ namespace FincasBox.Tests
         {
             Datos();
             File.Delete(ruta + "/pisos.fpt");
-            Assert.StartsWith("Cancelada Importación de Datos", Importa("ImportarDatos", "comunidades"));
+            Assert.StartsWith("Cancelada Importación de Datos", ImportsTests.Importa("GesFincas", "ImportarDatos", "comunidades"));
             Assert.Equal(new[] { "Error: no exite fichero: " + ruta + "\\pisos.fpt" }, Ui.LeerMensajes());
             Assert.Empty(Directory.GetFiles(Program.carpeta_importados_gesfincas));
-            Assert.Empty(Lista("SHOW TABLES LIKE 'z\\_gesfincas\\_%'"));
+            Assert.Empty(ImportsTests.Lista("SHOW TABLES LIKE 'z\\_gesfincas\\_%'"));
         }
 
         [Fact]
@@ -73,8 +72,8 @@ namespace FincasBox.Tests
         {
             Directory.CreateDirectory(Program.carpeta_datos_gesfincas);
             Dbf(Program.carpeta_datos_gesfincas + "persocon.dbf", "CODIGO N5,NOMBRE C30,NOTAS M4", new object[] { 7, "Fontanería Pérez", "urgente" });
-            Assert.StartsWith("Importación de Datos Completada", Importa("ImportarDatos", "proveedores"));
-            Assert.Equal(new[] { "7|Fontanería Pérez|urgente|5" }, Lista("SELECT CONCAT_WS('|', codigo, nombre, notas, admin_estate_id) FROM z_gesfincas_persocon"));
+            Assert.StartsWith("Importación de Datos Completada", ImportsTests.Importa("GesFincas", "ImportarDatos", "proveedores"));
+            Assert.Equal(new[] { "7|Fontanería Pérez|urgente|5" }, ImportsTests.Lista("SELECT CONCAT_WS('|', codigo, nombre, notas, admin_estate_id) FROM z_gesfincas_persocon"));
         }
 
         [Fact]
@@ -82,9 +81,9 @@ namespace FincasBox.Tests
         {
             foreach (string t in new[] { "factura", "cobropar", "factprov" })
                 Dbf(ruta + "/" + t + ".dbf", "NUMERO N6,FECHA D8,IMPORTE N10", new object[] { 1, new DateTime(2024, 3, 1), 120.5m });
-            Assert.StartsWith("Importación de Gestión Completada", Importa("ImportarGestion", ""));
+            Assert.StartsWith("Importación de Gestión Completada", ImportsTests.Importa("GesFincas", "ImportarGestion", ""));
             foreach (string t in new[] { "factura", "cobropar", "factprov" })
-                Assert.Equal(new[] { "1|2024-03-01 00:00:00|120.5" }, Lista("SELECT CONCAT_WS('|', numero, fecha, importe) FROM z_gesfincas_" + t));
+                Assert.Equal(new[] { "1|2024-03-01 00:00:00|120.5" }, ImportsTests.Lista("SELECT CONCAT_WS('|', numero, fecha, importe) FROM z_gesfincas_" + t));
         }
 
         [Fact]
@@ -102,12 +101,12 @@ namespace FincasBox.Tests
                 Dbf(ruta + "/" + e + "apun.dbf", "CODCUENTA C10,IMPORTE N8" + (e.StartsWith("042") ? ",FECULTMOD D8" : ""),
                     new object[] { "4300001", 15, new DateTime(2024, 1, 6) }, new object[] { "6000000", 1, new DateTime(2024, 1, 6) });
             }
-            Assert.StartsWith("Importación de Contabilidad Completada", Importa("ImportarContabilidad", ""));
+            Assert.StartsWith("Importación de Contabilidad Completada", ImportsTests.Importa("GesFincas", "ImportarContabilidad", ""));
             Assert.Empty(Ui.LeerMensajes());
             Assert.Equal(new[] { "1|01|4100002", "1|01|4300001", "1|02|4100002", "1|02|4300001", "2|09|4100002", "2|09|4300001" },
-                Lista("SELECT CONCAT_WS('|', com_gesfincas_id, ejer_gesfincas, codcuenta) FROM z_gesfincas_ejexxctas ORDER BY 1"));
+                ImportsTests.Lista("SELECT CONCAT_WS('|', com_gesfincas_id, ejer_gesfincas, codcuenta) FROM z_gesfincas_ejexxctas ORDER BY 1"));
             Assert.Equal(new[] { "1|01|4300001|15| ", "1|02|4300001|15| ", "2|09|4300001|15|2024-01-06 00:00:00" },
-                Lista("SELECT CONCAT_WS('|', com_gesfincas_id, ejer_gesfincas, codcuenta, importe, fecultmod) FROM z_gesfincas_ejexxapun ORDER BY 1"));
+                ImportsTests.Lista("SELECT CONCAT_WS('|', com_gesfincas_id, ejer_gesfincas, codcuenta, importe, fecultmod) FROM z_gesfincas_ejexxapun ORDER BY 1"));
         }
 
         [Fact]
@@ -117,26 +116,9 @@ namespace FincasBox.Tests
             Dbf(ruta + "/relcont2.dbf", "NCONTABILI N3,NUMFISI N2,FINEJER D8", new object[] { 7, 2, new DateTime(2023, 12, 31) });
             Directory.CreateDirectory(ruta + "/007CONT");
             Dbf(ruta + "/007CONT/ej02apun.dbf", "CODCUENTA C10", new object[] { "4300001" });
-            Assert.StartsWith("Cancelada Importación de Contabilidad", Importa("ImportarContabilidad", ""));
+            Assert.StartsWith("Cancelada Importación de Contabilidad", ImportsTests.Importa("GesFincas", "ImportarContabilidad", ""));
             Assert.Equal(new[] { "No existe fichero: " + ruta + "\\\\007CONT\\\\ej02ctas.dbf" }, Ui.LeerMensajes());
-            Assert.Empty(Lista("SHOW TABLES LIKE 'z\\_gesfincas\\_%'"));
-        }
-
-        /// <summary>Runs one task on a new Importar's worker and returns the window's status text.</summary>
-        static string Importa(string tarea, string import)
-        {
-            Program.import = import;
-            Program.BackGroundWorkerFunction = tarea;
-            Program.TareasPendientes = new string[3, 2] { { "no", "no" }, { "no", "no" }, { "no", "no" } };
-            Importar ventana = Ui.Run(() => new Importar());
-            Exception error = null;
-            bool fin = false;
-            Importar.bw.RunWorkerCompleted += (s, e) => { error = e.Error; fin = true; };
-            Ui.Run(() => Importar.bw.RunWorkerAsync());
-            Ui.Esperar(() => fin, 60000);
-            string estado = Ui.Run(() => ventana.Controls.Find("lblStatus", true)[0].Text);
-            Ui.Run(() => ventana.Dispose());
-            return estado + error;
+            Assert.Empty(ImportsTests.Lista("SHOW TABLES LIKE 'z\\_gesfincas\\_%'"));
         }
 
         /// <summary>The data files of comunidades, one row each (ctasnif two accounts).</summary>
@@ -146,19 +128,6 @@ namespace FincasBox.Tests
             foreach (string f in ficheros.Where(f => f.EndsWith(".dbf")))
                 if (f == "ctasnif.dbf") Dbf(ruta + "/" + f, "CODCUENTA C10", new object[] { "4300001" }, new object[] { "5720001" });
                 else Dbf(ruta + "/" + f, "NUMCOMU N4,NOMBRE C20" + (f == "comuni.dbf" || f == "pisos.dbf" ? ",OBS M4" : ""), new object[] { 1, "Ñandú", "nota" });
-        }
-
-        /// <summary>The first column of each row the statement returns.</summary>
-        static List<string> Lista(string sql)
-        {
-            var filas = new List<string>();
-            using (var c = new MySqlConnection(Program.sqlFincas))
-            {
-                c.Open();
-                using (var r = new MySqlCommand(sql, c).ExecuteReader())
-                    while (r.Read()) filas.Add(Convert.ToString(r[0], CultureInfo.InvariantCulture));
-            }
-            return filas;
         }
 
         /// <summary>

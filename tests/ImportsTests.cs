@@ -107,7 +107,7 @@ namespace FincasBox.Tests
         }
 
         /// <summary>Runs one import on a new Importar window's worker; gives the status text and any error.</summary>
-        static string Importa(string software, string tarea, string import)
+        internal static string Importa(string software, string tarea, string import)
         {
             Program.software = software;
             Program.import = import;
@@ -153,7 +153,7 @@ namespace FincasBox.Tests
             {
                 c.Open();
                 using (var r = new MySqlCommand(sql, c).ExecuteReader())
-                    while (r.Read()) filas.Add(Convert.ToString(r[0]));
+                    while (r.Read()) filas.Add(Convert.ToString(r[0], System.Globalization.CultureInfo.InvariantCulture));
             }
             return filas;
         }
