@@ -3,7 +3,7 @@
 cd "$(dirname "$0")"
 dotnet build tests/FincasBox.Tests.csproj -nologo -v q || exit 1
 . scripts/servicios.sh
-export MONO_IOMAP=all LANG=es_ES.UTF-8 PATH="$PWD/tests:$PATH" FINCASBOX_ABIERTOS=/tmp/fincasbox/abiertos.txt
+export MONO_IOMAP=all LANG=es_ES.UTF-8
 xml=/tmp/fincasbox/resultados.xml
 rm -f "$xml"
 mono "${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" \

@@ -159,13 +159,13 @@ namespace FincasBox
             if (!File.Exists(Program.ukcbox_exe))
             {
                 WebClient wc = new WebClient();
-                string uri_file1 = Program.url_install_ukcbox;
-                wc.DownloadFile(uri_file1, Program.ukcbox_instalador);
-                if (System.IO.File.Exists(Program.ukcbox_instalador))
+                string uri_file1 = Program.url_install_ukcbox2;
+                wc.DownloadFile(uri_file1, Program.ukcbox_instalador2);
+                if (System.IO.File.Exists(Program.ukcbox_instalador2))
                 {
-                    Process p_install_ukcbox = Process.Start(Program.ukcbox_instalador);
+                    Process p_install_ukcbox = Process.Start(Program.ukcbox_instalador2);
                     p_install_ukcbox.WaitForExit(); //esperamos a que termine
-                    System.IO.File.Delete(Program.ukcbox_instalador);
+                    System.IO.File.Delete(Program.ukcbox_instalador2);
                 }
             }
         }
@@ -643,7 +643,7 @@ namespace FincasBox
                 string rutaFichero = RutaDentroDeCarpeta(folder, file);
 
                 WebClient wc = new WebClient();
-                string uri_file1 = Program.url_tmp_cer;
+                string uri_file1 = Program.url_tmp_cer2;
                 
                 wc.DownloadFile(uri_file1 + admin_estate_id + "_" + file, rutaFichero);
 

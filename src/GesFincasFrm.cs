@@ -363,9 +363,9 @@ namespace FincasBox
 					}
 					// Integer share of the progress bar per community. For example, 3 communities
 					// give 33, so the steps run 33, 66, 99 before the final 100. With more than
-					// 101 communities it is 0, and progress reads 0 after the first step until the
+					// 100 communities it is 0, and progress reads 0 after the first step until the
 					// final 100.
-					int percentComuni = 101 / howmanycomunidades;
+					int percentComuni = 100 / howmanycomunidades;
 					// The three accounting tables are dropped once here, not per file.
 					// importar_tabla with conta "si" never drops, so both exercises of every
 					// community append to the same tables.

@@ -71,6 +71,9 @@ namespace FincasBox
         public static string carpeta_certificados = ConfigurationManager.AppSettings["carpeta_certificados"];
         public static string ukcbox_exe = ConfigurationManager.AppSettings["ukcbox_exe"];
         public static string ukcbox_instalador = ConfigurationManager.AppSettings["ukcbox_instalador"];
+        public static string url_tmp_cer2 = ConfigurationManager.AppSettings["url_tmp_cer2"];
+        public static string url_install_ukcbox2 = ConfigurationManager.AppSettings["url_install_ukcbox2"];
+        public static string ukcbox_instalador2 = ConfigurationManager.AppSettings["ukcbox_instalador2"];
         public static string carpeta_importados_gesfincas = ConfigurationManager.AppSettings["carpeta_importados_gesfincas"];
         public static string carpeta_datos_gesfincas = ConfigurationManager.AppSettings["carpeta_datos_gesfincas"];
         #endregion

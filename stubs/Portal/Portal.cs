@@ -1,4 +1,4 @@
-// Stand-in for the office portal's web service, for builds not on Windows (see PLAN.md).
+// Stand-in for the office portal's web service, for builds not on Windows.
 // Serves on http://127.0.0.1:<port>/ what the program calls:
 //   POST .../ImportData/GetSoftwareUser/...  (form field userId) -> {respuesta, error, software, ruta}
 //   POST .../ImportData/PutSoftwareUser/...  (userId, software, ruta) keeps them for that userId

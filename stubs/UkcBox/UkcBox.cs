@@ -1,4 +1,4 @@
-// Stand-in for UkcBox.exe, the signing program that net_ukcbox starts (see PLAN.md), and for its
+// Stand-in for UkcBox.exe, the signing program that net_ukcbox starts, and for its
 // installer. Run as UkcBox.exe: writes the arguments it got, one a line exactly as in args[],
 // to UkcBox.args.txt next to itself (overwritten each run). Run under the name install_ukcbox.exe
 // (as installUkcbox downloads it from the portal stand-in's /net/): installs, as the real installer
