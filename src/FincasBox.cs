@@ -103,11 +103,16 @@ namespace FincasBox
             {
                 MessageBox.Show(ex.ToString());
                 Application.Exit();
+                return;
             }
 
             Console.WriteLine("userDataFolder1: " + Program.userDataFolder1);
             Program.WebView2_Runtime_version = webView21.CoreWebView2.Environment.BrowserVersionString;
             Console.WriteLine("WebView2 Runtime version que se vá a instalar: " + Program.WebView2_Runtime_version);
+
+            // Navegar una vez iniciado con su entorno: asignar Source antes lo iniciaría con el de por defecto.
+            string postString = "?" + Program.postString;
+            webView21.Source = new System.Uri("https://portal.example/net/LoginGet" + postString, System.UriKind.Absolute);
         }
 
         private void webView21_CoreWebView2InitializationCompleted(object sender, CoreWebView2InitializationCompletedEventArgs e)
@@ -163,6 +168,7 @@ namespace FincasBox
                         catch
                         {
                             MessageBox.Show("No se puede realizar la descarga, el fichero " + dirarchivo + " ya ha sido descargado anteriormente y está siendo bloqueado por otro programa, cierre el programa que está utilizando este fichero o guárdelo con otro nombre, e intente de nuevo la descarga.");
+                            args.Cancel = true;
                         }
                     }
                     else
@@ -196,13 +202,13 @@ namespace FincasBox
             if (ModifierKeys == Keys.Control)
             {
                 //Ctrl+2
-                if (e.KeyData == Keys.D2)
+                if (e.KeyCode == Keys.D2)
                 {
                     browser2();
                 }
 
                 //Ctrl+J
-                if (e.KeyData == Keys.J)
+                if (e.KeyCode == Keys.J)
                 {
                     if (webView21.CoreWebView2.IsDefaultDownloadDialogOpen)
                     {
@@ -319,6 +325,8 @@ namespace FincasBox
 
         private void WebView21_WebMessageReceived(object sender, CoreWebView2WebMessageReceivedEventArgs e)
         {
+            // Solo las páginas del portal pueden pedir certificados, UkcBox o ventanas.
+            if (!Program.origenes_portal.Contains(new Uri(e.Source).GetLeftPart(UriPartial.Authority))) return;
             JsonObject JSON = JsonConvert.DeserializeObject<JsonObject>(e.WebMessageAsJson);
 
             Debug.WriteLine(JSON.key);
@@ -740,8 +748,6 @@ namespace FincasBox
         private void FincasBox_Load(object sender, EventArgs e)
         {
             Console.WriteLine("LOADDDDDD" + Environment.NewLine);
-            string postString = "?" + Program.postString;
-            webView21.Source = new System.Uri("https://portal.example/net/LoginGet" + postString, System.UriKind.Absolute);
         }
 
 
@@ -769,7 +775,7 @@ namespace FincasBox
                     e.Cancel = true;
                 }
             }
-            else if (e.CloseReason != CloseReason.ApplicationExitCall)
+            else if (e.CloseReason != CloseReason.ApplicationExitCall && e.CloseReason != CloseReason.WindowsShutDown)
             {
                 e.Cancel = true;
             }

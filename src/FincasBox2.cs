@@ -74,12 +74,16 @@ namespace FincasBox
             Console.WriteLine("WebView2 Runtime está ya instalado en este equipo con la versión: " + WebView2_Runtime_version_instalada);
             string folder22 = Guid.NewGuid().ToString();
             Program.userDataFolder2 = Path.Combine(Application.StartupPath + "\\profiles_temp\\", folder22);
+            Program.cierreDirecotFincasBox2 = "no";
             string webView2_exe = null;
             var env = await CoreWebView2Environment.CreateAsync(webView2_exe, Program.userDataFolder2);
             await webView22.EnsureCoreWebView2Async(env);
             Console.WriteLine("userDataFolder2: " + Program.userDataFolder2);
             Program.WebView2_Runtime_version = webView22.CoreWebView2.Environment.BrowserVersionString;
             Console.WriteLine("WebView2 Runtime version que se vá a instalar: " + Program.WebView2_Runtime_version);
+            // Navegar una vez iniciado con su entorno: asignar Source antes lo iniciaría con el de por defecto.
+            string postString = "?" + Program.postString;
+            webView22.Source = new Uri("https://portal.example/net/LoginGet" + postString);
         }
         protected override void OnHandleCreated(EventArgs e)
         {
@@ -122,7 +126,7 @@ namespace FincasBox
         {
             if (Control.ModifierKeys == Keys.Control)
             {
-                if (e.KeyData == Keys.D1)
+                if (e.KeyCode == Keys.D1)
                 {
                     Form form_entreaso = Application.OpenForms.OfType<Form>().Where(pre => pre.Name == "FincasBox").SingleOrDefault();
                     if (form_entreaso != null)
@@ -140,7 +144,7 @@ namespace FincasBox
                         newW.Show();
                     }
                 }
-                if (e.KeyData == Keys.J)
+                if (e.KeyCode == Keys.J)
                 {
                     if (webView22.CoreWebView2.IsDefaultDownloadDialogOpen)
                     {
@@ -208,6 +212,8 @@ namespace FincasBox
 
 		private void WebView22_WebMessageReceived(object sender, CoreWebView2WebMessageReceivedEventArgs e){
             
+            // Solo las páginas del portal pueden pedir certificados, UkcBox o ventanas.
+            if (!Program.origenes_portal.Contains(new Uri(e.Source).GetLeftPart(UriPartial.Authority))) return;
 			FincasBox2.JsonObject productJson = JsonConvert.DeserializeObject<FincasBox2.JsonObject>(e.WebMessageAsJson);
 			Debug.WriteLine(productJson.key);
             string sn = "";  string cn = ""; string admin_estate_id = "";
@@ -527,6 +533,7 @@ namespace FincasBox
                 Close();
             }
             catch(Exception ex){
+                Program.cierreDirecotFincasBox2 = "si";
                 Close();
             }
 
@@ -594,6 +601,7 @@ namespace FincasBox
                         {
                             MessageBox.Show("No se puede realizar la descarga, el fichero " + ruta + " ya ha sido descargado anteriormente y está siendo bloqueado por otro programa," +
                                " cierre el programa que está utilizando este fichero o guárdelo con otro nombre, e intente de nuevo la descarga.");
+                            args.Cancel = true;
 
                         }
                     }
@@ -608,8 +616,6 @@ namespace FincasBox
 
         private void FincasBox2_Load(object sender, EventArgs e)
         {
-            string postString = "?" + Program.postString;
-			webView22.Source = new Uri("https://portal.example/net/LoginGet" + postString);
         }
 
 		public string FindCertificadoBySerialNumber(string sn, string admin_estate_id, string file, string pass_file, string id)
@@ -712,13 +718,17 @@ namespace FincasBox
                         {
                             webView22.CoreWebView2.ExecuteScriptAsync("$('#btnCerrarNet').click()");
                         }
+                        else
+                        {
+                            salir_borrar_profile();
+                        }
                     }
                     else
                     {
                         e.Cancel = true;
                     }
                 }
-                else
+                else if (e.CloseReason != CloseReason.ApplicationExitCall && e.CloseReason != CloseReason.WindowsShutDown)
                 {
                     e.Cancel = true;
                 }

@@ -39,6 +39,8 @@ namespace FincasBox
         public static string url_manual = "";
         public static string url_web = "";
         public static string url_editor = "";
+        // Orígenes de las páginas del portal, las únicas cuyos mensajes atienden FincasBox y FincasBox2
+        public static string[] origenes_portal = { "https://portal.example", "https://app.example" };
 
         // edición FincasBox
         public static string ruta_software = "";

@@ -2,8 +2,10 @@
 // on Windows, where neither the package nor the Edge runtime exists. No browser process and no page:
 // the control shows the address it is on, and a box where a person does what the page would do.
 // Enter in the box: an address navigates (NavigationStarting, then SourceChanged); a JSON text posts
-// a web message (WebMessageReceived); an address that names a file starts a download
-// (DownloadStarting with its deferral, then, unless cancelled, the file is fetched to ResultFilePath).
+// a web message (WebMessageReceived) from the page it is on; an address that names a file starts a
+// download (DownloadStarting with its deferral, then, unless cancelled, the file is fetched to
+// ResultFilePath). As the real control, setting Source before EnsureCoreWebView2Async initializes it
+// with the default environment, after which another environment is refused; CreateAsync completes later.
 // Only the members that the program calls.
 using System;
 using System.ComponentModel;
@@ -34,7 +36,7 @@ namespace Microsoft.Web.WebView2.Core
         const string Version = "0.0.0.0 stand-in";
 
         public string BrowserVersionString { get { return Version; } }
-        public string UserDataFolder { get; private set; }
+        public string UserDataFolder { get; internal set; }
 
         public static string GetAvailableBrowserVersionString() { return Version; }
 
@@ -49,9 +51,11 @@ namespace Microsoft.Web.WebView2.Core
             return 0;
         }
 
-        public static Task<CoreWebView2Environment> CreateAsync(string browserExecutableFolder = null, string userDataFolder = null, CoreWebView2EnvironmentOptions options = null)
+        // Completes on a later turn of the caller's message loop, as the browser process takes a while.
+        public static async Task<CoreWebView2Environment> CreateAsync(string browserExecutableFolder = null, string userDataFolder = null, CoreWebView2EnvironmentOptions options = null)
         {
-            return Task.FromResult(new CoreWebView2Environment { UserDataFolder = userDataFolder ?? Path.Combine(Path.GetTempPath(), "WebView2") });
+            await Task.Yield();
+            return new CoreWebView2Environment { UserDataFolder = userDataFolder ?? Path.Combine(Path.GetTempPath(), "WebView2") };
         }
     }
 
@@ -87,6 +91,7 @@ namespace Microsoft.Web.WebView2.Core
     public class CoreWebView2WebMessageReceivedEventArgs : EventArgs
     {
         public string WebMessageAsJson { get; internal set; }
+        public string Source { get; internal set; }
     }
 
     public class CoreWebView2DownloadStartingEventArgs : EventArgs
@@ -165,18 +170,22 @@ namespace Microsoft.Web.WebView2.WinForms
         public Uri Source
         {
             get { return source; }
-            set { if (CoreWebView2 == null) source = value; else Navigate(value.AbsoluteUri); }
+            set { if (CoreWebView2 == null) { source = value; EnsureCoreWebView2Async(); } else Navigate(value.AbsoluteUri); }
         }
 
         public Task EnsureCoreWebView2Async(CoreWebView2Environment environment = null)
         {
             if (CoreWebView2 == null)
             {
-                if (environment == null) environment = CoreWebView2Environment.CreateAsync().Result;
+                if (environment == null) environment = new CoreWebView2Environment { UserDataFolder = Path.Combine(Path.GetTempPath(), "WebView2") };
                 Directory.CreateDirectory(environment.UserDataFolder);
                 CoreWebView2 = new CoreWebView2 { control = this, Environment = environment };
                 if (CoreWebView2InitializationCompleted != null) CoreWebView2InitializationCompleted(this, new CoreWebView2InitializationCompletedEventArgs());
                 if (source != null) Navigate(source.AbsoluteUri);
+            }
+            else if (environment != null && environment != CoreWebView2.Environment)
+            {
+                return Task.FromException(new ArgumentException("WebView2 was already initialized with another environment (Source set first, or an earlier EnsureCoreWebView2Async)."));
             }
             return Task.FromResult(0);
         }
@@ -187,7 +196,7 @@ namespace Microsoft.Web.WebView2.WinForms
             text = text.Trim();
             if (text.StartsWith("{"))
             {
-                if (WebMessageReceived != null) WebMessageReceived(this, new CoreWebView2WebMessageReceivedEventArgs { WebMessageAsJson = text });
+                if (WebMessageReceived != null) WebMessageReceived(this, new CoreWebView2WebMessageReceivedEventArgs { WebMessageAsJson = text, Source = source == null ? "about:blank" : source.AbsoluteUri });
             }
             else if (Path.HasExtension(new Uri(text).AbsolutePath) && !Path.GetExtension(new Uri(text).AbsolutePath).StartsWith(".htm"))
             {
@@ -219,8 +228,8 @@ namespace Microsoft.Web.WebView2.WinForms
             }
             else if (e.Control)
             {
-                // The browser hands accelerator keys to the host as the bare key.
-                OnKeyDown(new KeyEventArgs(e.KeyCode));
+                // The browser hands accelerator keys to the host with their modifiers, as WinForms does.
+                OnKeyDown(new KeyEventArgs(e.KeyData));
             }
         }
     }

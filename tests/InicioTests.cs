@@ -17,8 +17,17 @@ namespace FincasBox.Tests
             if (abierta != null) return abierta;
             Ui.Limpiar();
             Ui.Run(() => new Login().Show());
-            Ui.Esperar(() => Application.OpenForms.OfType<FincasBox>().Any(f => f.Visible));
+            // The browser starts after the window shows, as WebView2's environment comes later.
+            Ui.Esperar(() => Application.OpenForms.OfType<FincasBox>().Any(f => f.Visible) && FincasBox.webView21.Source != null);
             return Ui.Abierta<FincasBox>();
+        }
+
+        /// <summary>Ctrl+2 in the main window, and the second window once it is on the portal.</summary>
+        internal static FincasBox2 AbrirSegunda()
+        {
+            Teclas(FincasBox.webView21, "ctrl+2");
+            Ui.Esperar(() => Application.OpenForms.OfType<FincasBox2>().Any() && FincasBox2.webView22.Source != null);
+            return Ui.Abierta<FincasBox2>();
         }
 
         internal static void Escribir(string texto)
@@ -92,6 +101,12 @@ namespace FincasBox.Tests
             Assert.Contains("version: 61.103", Ui.LeerMensajes().Single());
             Assert.Contains("admin_estate_id: 77", Ui.LeerMensajes().Single());
 
+            // A page outside the portal is not heard.
+            Escribir("https://example.org/");
+            Escribir("{\"key\":\"net_variables\"}");
+            Assert.Single(Ui.LeerMensajes());
+            Escribir("https://portal.example/net/LoginGet?" + Program.postString);
+
             // Only http(s) goes to the system's browser. Mono 6.8 cannot open one (its shell
             // execute fails even with xdg-open present), so reaching Process.Start is what shows.
             Escribir("{\"key\":\"btnUrl\",\"Url\":\"file:///etc/passwd\"}");
@@ -110,12 +125,13 @@ namespace FincasBox.Tests
         [Fact]
         public void Ctrl2_abre_FincasBox2_que_atiende_los_mismos_mensajes()
         {
-            AbrirPrincipal();
+            var principal = AbrirPrincipal();
             Ui.CerrarTodo<FincasBox2>();
-            Teclas(FincasBox.webView21, "ctrl+2");
-            Ui.Esperar(() => Application.OpenForms.OfType<FincasBox2>().Count() == 1);
+            var segunda = AbrirSegunda();
             Teclas(FincasBox.webView21, "ctrl+2");
             Assert.Single(Ui.Run(() => Application.OpenForms.OfType<FincasBox2>().ToList()));
+            // On the portal, in its own profile.
+            Assert.Equal("https://portal.example/net/LoginGet?" + Program.postString, Ui.Run(() => FincasBox2.webView22.Source.OriginalString));
             Assert.True(Directory.Exists(Program.userDataFolder2));
 
             Ui.Limpiar();
@@ -128,12 +144,32 @@ namespace FincasBox.Tests
             finally { Console.SetOut(antes); }
             Assert.Equal("factura 7.pdf", consola.ToString().Trim());
 
-            // Its own logout closes it and deletes its profile; the main window stays.
-            string perfil2 = Program.userDataFolder2;
-            Ui.Run(() => FincasBox2.webView22.Submit("https://portal.example/logout/"));
-            Ui.Esperar(() => !Application.OpenForms.OfType<FincasBox2>().Any());
-            Assert.False(Directory.Exists(perfil2));
-            Assert.NotNull(Ui.Abierta<FincasBox>());
+            // Ctrl+J shows its download list; Ctrl+1 brings the main window back.
+            Teclas(FincasBox2.webView22, "ctrl+j");
+            Assert.True(Ui.Run(() => FincasBox2.webView22.CoreWebView2.IsDefaultDownloadDialogOpen));
+            Ui.Run(() => principal.Hide());
+            Teclas(FincasBox2.webView22, "ctrl+1");
+            Assert.True(Ui.Run(() => principal.Visible));
+
+            // Closing it: No keeps it, Yes (offline) deletes its profile and closes it.
+            Program.internet = false;
+            for (int i = 0; i < 2; i++)
+            {
+                string perfil2 = Program.userDataFolder2;
+                Ui.Limpiar();
+                Ui.Respuesta = DialogResult.No;
+                Ui.Run(() => segunda.Close());
+                Assert.Equal("¿Está seguro de salir?", Ui.LeerMensajes().Single());
+                Assert.True(Ui.Run(() => segunda.Visible));
+                Ui.Respuesta = DialogResult.Yes;
+                // The second one, opened anew, asks again; its own logout closes it too.
+                if (i == 0) Ui.Run(() => segunda.Close());
+                else Ui.Run(() => FincasBox2.webView22.Submit("https://portal.example/logout/"));
+                Ui.Esperar(() => !Application.OpenForms.OfType<FincasBox2>().Any());
+                Assert.False(Directory.Exists(perfil2));
+                Assert.NotNull(Ui.Abierta<FincasBox>());
+                if (i == 0) segunda = AbrirSegunda();
+            }
         }
 
         [Fact]

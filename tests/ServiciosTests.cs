@@ -47,8 +47,7 @@ namespace FincasBox.Tests
             Assert.False(File.Exists(Program.carpeta_certificados + "prueba.pfx"));
 
             // FincasBox2 keeps the file inside its folder: a name that leaves it is refused.
-            InicioTests.Teclas(principal, "ctrl+2");
-            Ui.Esperar(() => Application.OpenForms.OfType<FincasBox2>().Any());
+            InicioTests.AbrirSegunda();
             Ui.Limpiar();
             Mensaje(FincasBox2.webView22, peticion + "find_certificado'}");
             Assert.EndsWith("se há instalado correctamente en este equipo", Ui.LeerMensajes().Single());
@@ -75,8 +74,7 @@ namespace FincasBox.Tests
             Assert.Equal(valores, File.ReadAllLines(registro));
             Assert.False(File.Exists(Program.ukcbox_instalador));
 
-            InicioTests.Teclas(FincasBox.webView21, "ctrl+2");
-            Ui.Esperar(() => Application.OpenForms.OfType<FincasBox2>().Any());
+            InicioTests.AbrirSegunda();
             File.Delete(registro);
             Ui.Run(() => FincasBox2.webView22.Submit(json));
             Ui.Esperar(() => File.Exists(registro) && File.ReadAllLines(registro).Length == 5);
