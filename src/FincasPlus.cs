@@ -142,13 +142,13 @@ namespace FincasBox
                 // Opens the local Firebird server on port 3050 with dialect 3. Charset NONE passes
                 // text bytes without transliteration.
                 string connectionString = @"User=SYSDBA;Password=masterkey;Database=" + strFileName + @";DataSource=localhost;Port=3050;Dialect=3;Charset=NONE;Role=;Connection lifetime=1500;Pooling=true;MinPoolSize=0;MaxPoolSize=50;Packet Size=8192;ServerType=0; ConnectionTimeout=1500";
-                FbConnection cnHour = new FbConnection(connectionString);
+                using FbConnection cnHour = new FbConnection(connectionString);
                 cnHour.Open();
 
                 //We create SQL command
                 query = "SELECT * FROM " + strTable;
-                FbDataAdapter adpt = new FbDataAdapter(query, cnHour);
-                FbCommandBuilder builder = new FbCommandBuilder(adpt);
+                using FbDataAdapter adpt = new FbDataAdapter(query, cnHour);
+                using FbCommandBuilder builder = new FbCommandBuilder(adpt);
 
                 //Fill dataset
                 DataSet ds = new DataSet();
@@ -169,7 +169,6 @@ namespace FincasBox
                     numerocolumnas = contar;
 
                     columnNames = new string[numerocolumnas];
-                    MySqlConnection connection;
                     MySqlCommand command2;
 
                     //Construimos queryCrear, variable necesaria para crear la tabla en MySql y query, variable necesaria para insertar los registros en la tabla
@@ -241,7 +240,7 @@ namespace FincasBox
                         }
                     }
 
-                    connection = new MySqlConnection(Program.sqlFincas);
+                    using MySqlConnection connection = new MySqlConnection(Program.sqlFincas);
                     connection.Open();
 
                     if (conta == "si")
@@ -266,7 +265,7 @@ namespace FincasBox
                     // table is first held in memory by Fill.
                     foreach (DataRow row in table.Rows)
                     {
-                        MySqlCommand command = connection.CreateCommand();
+                        using MySqlCommand command = connection.CreateCommand();
                         if (conta == "si")
                         {
                             query = "INSERT INTO z_fincasplus_" + tablaMysql + " (" + variableMysql + ") VALUES (" + variableInsert + ")";
@@ -314,7 +313,7 @@ namespace FincasBox
             if (existe_tabla(tabla))
             {
                 string query;
-                MySqlConnection connection = new MySqlConnection(Program.sqlFincas);
+                using MySqlConnection connection = new MySqlConnection(Program.sqlFincas);
                 connection.Open();
                 if (conta == "no")
                 {

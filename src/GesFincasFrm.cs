@@ -42,9 +42,9 @@ namespace FincasBox
         {
             try
             {
-				// CONFIGURACION //
-				string my_user = "admin_demo"; // LLENA AQUI EL USUARIO Y LA CONTRASEÑA //
-				string my_pass = "<password>"; // LLENA AQUI EL USUARIO Y LA CONTRASEÑA //
+				// CONFIGURACION: el usuario y la contraseña están en App.config //
+				string my_user = Program.usuario_login;
+				string my_pass = Program.clave_login;
 
                 connection = new MySqlConnection();
                 connection.ConnectionString = Program.sqlComunbox;
@@ -344,7 +344,7 @@ namespace FincasBox
 			System.IO.FileInfo fichero = new System.IO.FileInfo(vfp_file);
 			if (fichero.Exists)
 			{
-				OleDbConnection mySourceConnection1 = new OleDbConnection("Provider=VFPOLEDB.1; Data Source=" + vfp_file);
+				using OleDbConnection mySourceConnection1 = new OleDbConnection("Provider=VFPOLEDB.1; Data Source=" + vfp_file);
 				mySourceConnection1.Open();
 				string selectSQL1 = "SELECT * FROM " + name_comunidades;
 				OleDbCommand myCommand1 = new OleDbCommand(selectSQL1, mySourceConnection1);
@@ -515,7 +515,7 @@ namespace FincasBox
 		}
 		/// <summary>
 		/// Returns the exercise number (NUMFISI) to import for an accounting unit from relcont2,
-		/// two digits wide. It returns "no" when relcont2 has no row for that unit.
+		/// two digits wide. It returns "no" when relcont2 has no row for that unit ending after 1901.
 		/// </summary>
 		private static string dame_file_ejercicio(string contabilidad)
 		{
@@ -532,7 +532,7 @@ namespace FincasBox
 			System.IO.FileInfo fichero = new System.IO.FileInfo(vfp_file);
 			if (fichero.Exists)
 			{
-				OleDbConnection mySourceConnection1 = new OleDbConnection("Provider=VFPOLEDB.1; Data Source=" + vfp_file);
+				using OleDbConnection mySourceConnection1 = new OleDbConnection("Provider=VFPOLEDB.1; Data Source=" + vfp_file);
 				mySourceConnection1.Open();
 				string selectSQL1 = "SELECT * FROM " + name_archivo + " WHERE NCONTABILI=?";
 				OleDbCommand myCommand1 = new OleDbCommand(selectSQL1, mySourceConnection1);
@@ -561,9 +561,9 @@ namespace FincasBox
 							codigo_ejercicio = row1["NUMFISI"].ToString();
 						}
 					}
-					// hasta stays empty only when no row was read, and "no" then makes the caller
-					// skip the community.
-					if (hasta != "")
+					// codigo_ejercicio stays empty when no row ending after 1901 was read, and "no"
+					// then makes the caller skip the community.
+					if (codigo_ejercicio != "")
 					{
 						int icodigo_ejercicio = Convert.ToInt32(codigo_ejercicio);
 						if (icodigo_ejercicio < 10)
@@ -588,15 +588,6 @@ namespace FincasBox
 				Importar.bw.ReportProgress(0);
 				return;
 			}
-			// CONTROL BORRAR DATOS DE LAS TABLAS //
-			if (conta == "si")
-			{
-			}
-			else
-			{
-				borrar_datos_tabla(tabla, conta, null, null);
-			}
-
 			string name_archivo = tabla;
 			string name_archivo2 = name_archivo + ".dbf";
 			string vfp_file = ruta + "\\\\" + name_archivo2;
@@ -611,8 +602,16 @@ namespace FincasBox
 			System.IO.FileInfo fichero = new System.IO.FileInfo(vfp_file);
 			if (fichero.Exists)
 			{
+				// CONTROL BORRAR DATOS DE LAS TABLAS: solo con el fichero presente //
+				if (conta == "si")
+				{
+				}
+				else
+				{
+					borrar_datos_tabla(tabla, conta, null, null);
+				}
 
-				OleDbConnection mySourceConnection1 = new OleDbConnection("Provider=VFPOLEDB.1; Data Source=" + vfp_file);
+				using OleDbConnection mySourceConnection1 = new OleDbConnection("Provider=VFPOLEDB.1; Data Source=" + vfp_file);
 				mySourceConnection1.Open();
 
 				string selectSQL1;
@@ -718,7 +717,7 @@ namespace FincasBox
 						}
 					}
 
-					MySqlConnection mySqlDb1 = new MySqlConnection(Program.sqlFincas);
+					using MySqlConnection mySqlDb1 = new MySqlConnection(Program.sqlFincas);
 					mySqlDb1.Open();
 
 
@@ -740,7 +739,7 @@ namespace FincasBox
 					myCmd.ExecuteNonQuery();
 					foreach (DataRow row1 in dataTable1.Rows)
 					{
-						MySqlCommand command1 = mySqlDb1.CreateCommand();
+						using MySqlCommand command1 = mySqlDb1.CreateCommand();
 
 						if (conta == "si")
 						{
@@ -789,7 +788,7 @@ namespace FincasBox
 			if (existe_tabla(tabla))
 			{
 				string sql;
-				MySqlConnection mySqlDb1 = new MySqlConnection(Program.sqlFincas);
+				using MySqlConnection mySqlDb1 = new MySqlConnection(Program.sqlFincas);
 				mySqlDb1.Open();
 				if (conta == "no")
 				{

@@ -256,15 +256,15 @@ namespace FincasBox
 
             
 
-            // If the call fails or the body is not JSON, datosJson is null or deserializing
-            // throws. Either way the lines below throw before the form is set up.
+            // If the call fails or the body is empty, datosJson is null and nothing saved is
+            // taken: the form opens with what is chosen now.
             IRestResponse response = client.Execute(request);
 
             var content = response.Content;
 
             DatosGetSof datosJson = JsonConvert.DeserializeObject<DatosGetSof>(content);
 
-            
+            if (datosJson == null) return;
 
             Program.ruta_software = datosJson.ruta;
             Program.software = datosJson.software;
@@ -422,15 +422,15 @@ namespace FincasBox
             request.AddParameter("ruta", Program.ruta_software);
             
 
-            // The import goes ahead whatever respuesta says. Only a missing or non-JSON body stops
-            // it, by throwing at the check below.
+            // The import goes ahead whatever respuesta says, and also when the call fails or the
+            // body is empty (datosJson null).
             IRestResponse response = client.Execute(request);
 
             var content = response.Content;
 
             DatosPutSof datosJson = JsonConvert.DeserializeObject<DatosPutSof>(content);
 
-            if (datosJson.respuesta == "Ok")
+            if (datosJson != null && datosJson.respuesta == "Ok")
             {
 
             };
@@ -779,6 +779,8 @@ namespace FincasBox
 
                 string alguna_pendiente;
                 alguna_pendiente = "no";
+                // The task just finished: chaining the next one below moves BackGroundWorkerFunction on.
+                string terminada = Program.BackGroundWorkerFunction;
 
                 for (int i = 0; i < 3; i++)
                 {
@@ -817,7 +819,7 @@ namespace FincasBox
                 }
 
 
-                if (Program.BackGroundWorkerFunction == "ImportarDatos")
+                if (terminada == "ImportarDatos")
                 { 
                     lblStatus.Text = "Importación de Datos Completada...";
                     btnImportar.Enabled = false;
@@ -826,12 +828,12 @@ namespace FincasBox
                     btnContinuar.Visible = true;
                 }
 
-                if (Program.BackGroundWorkerFunction == "ImportarGestion") 
+                if (terminada == "ImportarGestion") 
                 {
                     lblStatus.Text = "Importación de Gestión Completada...";
                 }
 
-                if (Program.BackGroundWorkerFunction == "ImportarContabilidad") 
+                if (terminada == "ImportarContabilidad") 
                 { 
                     lblStatus.Text = "Importación de Contabilidad Completada...";
 

@@ -78,6 +78,8 @@ namespace FincasBox
         public static string ukcbox_instalador2 = ConfigurationManager.AppSettings["ukcbox_instalador2"];
         public static string carpeta_importados_gesfincas = ConfigurationManager.AppSettings["carpeta_importados_gesfincas"];
         public static string carpeta_datos_gesfincas = ConfigurationManager.AppSettings["carpeta_datos_gesfincas"];
+        public static string usuario_login = ConfigurationManager.AppSettings["usuario_login"];
+        public static string clave_login = ConfigurationManager.AppSettings["clave_login"];
         #endregion
 
         #region Abrir FincasBox

@@ -12,7 +12,7 @@ using System.Text.RegularExpressions;
 
 namespace System.Data.OleDb
 {
-	public class OleDbConnection
+	public class OleDbConnection : IDisposable
 	{
 		internal string carpeta;
 		private readonly string cadena;
@@ -25,6 +25,9 @@ namespace System.Data.OleDb
 			if (Path.DirectorySeparatorChar == '/') ruta = Regex.Replace(ruta.Replace('\\', '/'), "/+", "/");
 			carpeta = Directory.Exists(ruta) ? ruta : Path.GetDirectoryName(ruta);
 		}
+
+		// The tables are read whole at Fill, so closing only forgets the folder.
+		public void Dispose() { carpeta = null; }
 	}
 
 	public class OleDbParameterCollection

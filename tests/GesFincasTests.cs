@@ -89,10 +89,12 @@ namespace FincasBox.Tests
         [Fact]
         public void Contabilidad_importa_430_y_410_del_ejercicio_de_relcont2_y_del_anterior()
         {
-            Dbf(ruta + "/comuni.dbf", "NUMCOMU N4,UNICONT N3", new object[] { 1, 7 }, new object[] { 2, 42 });
+            Dbf(ruta + "/comuni.dbf", "NUMCOMU N4,UNICONT N3", new object[] { 1, 7 }, new object[] { 2, 42 }, new object[] { 3, 8 });
             // Unit 7: the last row ending after 1901 is exercise 2 (the blank date of 3 does not count).
+            // Unit 8 has none after 1901: its community is passed over.
             Dbf(ruta + "/relcont2.dbf", "NCONTABILI N3,NUMFISI N2,FINEJER D8", new object[] { 7, 1, new DateTime(2022, 12, 31) },
-                new object[] { 7, 2, new DateTime(2023, 12, 31) }, new object[] { 7, 3, "" }, new object[] { 42, 9, new DateTime(2023, 6, 30) });
+                new object[] { 7, 2, new DateTime(2023, 12, 31) }, new object[] { 7, 3, "" }, new object[] { 42, 9, new DateTime(2023, 6, 30) },
+                new object[] { 8, 4, "" });
             foreach (string e in new[] { "007CONT/ej02", "007CONT/ej01", "042CONT/ej09" })
             {
                 Directory.CreateDirectory(ruta + "/" + e.Remove(7));

@@ -66,6 +66,24 @@ namespace FincasBox.Tests
         }
 
         [Fact]
+        public void Sin_el_servicio_del_portal_abre_con_lo_elegido_e_importa()
+        {
+            string servicio = Program.url_importdata;
+            Program.url_importdata = "http://127.0.0.1:1/net/ImportData/";
+            try
+            {
+                Program.software = "FincasPlus";
+                Program.ruta_software = ruta;
+                Abrir();
+                Assert.Equal("valid--enabled", Estado());
+                Ui.Run(() => { C<CheckBox>("checkBoxDatos").Checked = true; C<Button>("btnImportar").PerformClick(); });
+                Ui.Esperar(() => C<Label>("lblStatus").Text == "Importación de Datos Completada...", 60000);
+                Assert.Equal(new[] { "1|Uno|5" }, ImportsTests.Lista("SELECT CONCAT_WS('|', CODIGO, NOMBRE, admin_estate_id) FROM z_fincasplus_PROVDRES"));
+            }
+            finally { Program.url_importdata = servicio; }
+        }
+
+        [Fact]
         public void Importar_guarda_la_eleccion_ejecuta_datos_y_contabilidad_y_continuar_lleva_a_la_pagina_siguiente()
         {
             Abrir();
@@ -73,6 +91,7 @@ namespace FincasBox.Tests
             Teclear(ruta);
             var estados = new List<string>();
             Importar.bw.ProgressChanged += (s, e) => estados.Add(C<Label>("lblStatus").Text);
+            Importar.bw.RunWorkerCompleted += (s, e) => estados.Add(C<Label>("lblStatus").Text);
             Assert.Equal("--False", Ui.Run(() =>
             {
                 C<CheckBox>("checkBoxDatos").Checked = true;
@@ -84,14 +103,16 @@ namespace FincasBox.Tests
             Ui.Esperar(() => C<Label>("lblStatus").Text.StartsWith("Importación de Contabilidad Completada"), 60000);
             Assert.Contains("Importando Datos ...100%", estados);
             Assert.Contains("Importando Contabilidad ...50%", estados);
+            // Datos, done, says so and offers Continuar while Contabilidad goes on.
+            Assert.Contains("Importación de Datos Completada...", estados);
+            Assert.True(Ui.Run(() => C<Button>("btnContinuar").Visible));
             Assert.Equal(new[] { "1|Uno|5" }, ImportsTests.Lista("SELECT CONCAT_WS('|', CODIGO, NOMBRE, admin_estate_id) FROM z_fincasplus_PROVDRES"));
             Assert.Equal(new[] { "7" }, ImportsTests.Lista("SELECT ASIENTO FROM z_fincasplus_CONTA_DIARIO"));
             Assert.True(Ui.Run(() => C<Button>("btnImportar").Enabled && C<ComboBox>("comboBox1").Enabled && !C<Button>("btnCancelar").Enabled));
 
             // Datos alone: then Continuar closes the window and the portal goes to the next page.
             Ui.Run(() => { C<CheckBox>("checkBoxConta").Checked = false; C<Button>("btnImportar").PerformClick(); });
-            Ui.Esperar(() => C<Button>("btnContinuar").Visible, 60000);
-            Assert.Equal("Importación de Datos Completada...", Ui.Run(() => C<Label>("lblStatus").Text));
+            Ui.Esperar(() => C<Label>("lblStatus").Text == "Importación de Datos Completada...", 60000);
             Assert.False(Ui.Run(() => C<Button>("btnImportar").Enabled));
             Ui.Run(() => C<Button>("btnContinuar").PerformClick());
             Assert.True(ventana.IsDisposed);

@@ -18,7 +18,7 @@ namespace FincasBox.Tests
     public class ImportsTests
     {
         static int n;
-        /// <summary>A new folder per test: FincasPlus never closes its Firebird connections, the others pool theirs.</summary>
+        /// <summary>A new folder per test: the imports pool their Firebird connections.</summary>
         static string ruta;
         static readonly string[] tablasFincasPlus = { "FINCAS", "SUBCOMUN", "PISOS", "PARTICIP", "GRUPOS", "CLIENTES", "PROVDRES",
             "COBRO_BASE", "COBRO_BASE_MVTO", "PAGOS", "CONTA_DIARIO", "CONTA_CUENTAS" };
@@ -59,8 +59,11 @@ namespace FincasBox.Tests
             Fb("DATOS.IDS", "CREATE TABLE PROVDRES (CODIGO INTEGER, NOMBRE VARCHAR(30))", "INSERT INTO PROVDRES VALUES (1, 'Uno')");
             Importa("FincasPlus", "ImportarDatos", "proveedores");
             Fb(null, "ALTER TABLE PROVDRES ADD NOTAS VARCHAR(10)", "INSERT INTO PROVDRES VALUES (2, 'Dos', 'x')");
+            object conexiones = Conexiones();
             Assert.StartsWith("Importación de Datos Completada", Importa("FincasPlus", "ImportarDatos", "proveedores"));
             Assert.Equal(new[] { "1|Uno", "2|Dos|x" }, Lista("SELECT CONCAT_WS('|', CODIGO, NOMBRE, NOTAS) FROM z_fincasplus_PROVDRES ORDER BY 1"));
+            // The first import's connection went back to its pool and served this one.
+            Assert.Equal(conexiones, Conexiones());
         }
 
         [Fact]
@@ -142,6 +145,16 @@ namespace FincasBox.Tests
             {
                 c.Open();
                 foreach (string s in sql) new FbCommand(s, c).ExecuteNonQuery();
+            }
+        }
+
+        /// <summary>The connections open on the last Firebird database made, but this one.</summary>
+        static object Conexiones()
+        {
+            using (var c = new FbConnection(fbActual))
+            {
+                c.Open();
+                return new FbCommand("SELECT COUNT(*) FROM MON$ATTACHMENTS WHERE MON$SYSTEM_FLAG = 0 AND MON$ATTACHMENT_ID <> CURRENT_CONNECTION", c).ExecuteScalar();
             }
         }
 
