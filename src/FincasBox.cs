@@ -325,8 +325,7 @@ namespace FincasBox
 
         private void WebView21_WebMessageReceived(object sender, CoreWebView2WebMessageReceivedEventArgs e)
         {
-            // Solo las páginas del portal pueden pedir certificados, UkcBox o ventanas.
-            if (!Program.origenes_portal.Contains(new Uri(e.Source).GetLeftPart(UriPartial.Authority))) return;
+            if (!Program.EsDelPortal(e.Source)) return;
             JsonObject JSON = JsonConvert.DeserializeObject<JsonObject>(e.WebMessageAsJson);
 
             Debug.WriteLine(JSON.key);

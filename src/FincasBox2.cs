@@ -212,8 +212,7 @@ namespace FincasBox
 
 		private void WebView22_WebMessageReceived(object sender, CoreWebView2WebMessageReceivedEventArgs e){
             
-            // Solo las páginas del portal pueden pedir certificados, UkcBox o ventanas.
-            if (!Program.origenes_portal.Contains(new Uri(e.Source).GetLeftPart(UriPartial.Authority))) return;
+            if (!Program.EsDelPortal(e.Source)) return;
 			FincasBox2.JsonObject productJson = JsonConvert.DeserializeObject<FincasBox2.JsonObject>(e.WebMessageAsJson);
 			Debug.WriteLine(productJson.key);
             string sn = "";  string cn = ""; string admin_estate_id = "";
@@ -614,10 +613,6 @@ namespace FincasBox
             }, null);
         }
 
-        private void FincasBox2_Load(object sender, EventArgs e)
-        {
-        }
-
 		public string FindCertificadoBySerialNumber(string sn, string admin_estate_id, string file, string pass_file, string id)
 		{
             X509CertificateCollection coleccion = null;
@@ -790,7 +785,6 @@ namespace FincasBox
             this.WindowState = System.Windows.Forms.FormWindowState.Maximized;
             this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.FincasBox2_FormClosing);
             this.FormClosed += new System.Windows.Forms.FormClosedEventHandler(this.FincasBox2_FormClosed);
-            this.Load += new System.EventHandler(this.FincasBox2_Load);
             ((System.ComponentModel.ISupportInitialize)(webView22)).EndInit();
             this.ResumeLayout(false);
         }

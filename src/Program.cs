@@ -82,6 +82,14 @@ namespace FincasBox
         public static string clave_login = ConfigurationManager.AppSettings["clave_login"];
         #endregion
 
+        /// <summary>
+        /// Solo las páginas del portal pueden pedir certificados, UkcBox o ventanas a FincasBox y FincasBox2.
+        /// </summary>
+        public static bool EsDelPortal(string pagina)
+        {
+            return Array.IndexOf(origenes_portal, new Uri(pagina).GetLeftPart(UriPartial.Authority)) >= 0;
+        }
+
         #region Abrir FincasBox
         [System.Runtime.InteropServices.DllImport("user32", EntryPoint = "RegisterWindowMessage")]
         public static extern int RegisterWindowMessage(string message);

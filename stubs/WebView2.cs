@@ -36,7 +36,7 @@ namespace Microsoft.Web.WebView2.Core
         const string Version = "0.0.0.0 stand-in";
 
         public string BrowserVersionString { get { return Version; } }
-        public string UserDataFolder { get; internal set; }
+        public string UserDataFolder { get; private set; }
 
         public static string GetAvailableBrowserVersionString() { return Version; }
 
@@ -55,6 +55,12 @@ namespace Microsoft.Web.WebView2.Core
         public static async Task<CoreWebView2Environment> CreateAsync(string browserExecutableFolder = null, string userDataFolder = null, CoreWebView2EnvironmentOptions options = null)
         {
             await Task.Yield();
+            return Default(userDataFolder);
+        }
+
+        // What the control uses when started without an environment, or given no folder.
+        internal static CoreWebView2Environment Default(string userDataFolder = null)
+        {
             return new CoreWebView2Environment { UserDataFolder = userDataFolder ?? Path.Combine(Path.GetTempPath(), "WebView2") };
         }
     }
@@ -177,7 +183,7 @@ namespace Microsoft.Web.WebView2.WinForms
         {
             if (CoreWebView2 == null)
             {
-                if (environment == null) environment = new CoreWebView2Environment { UserDataFolder = Path.Combine(Path.GetTempPath(), "WebView2") };
+                if (environment == null) environment = CoreWebView2Environment.Default();
                 Directory.CreateDirectory(environment.UserDataFolder);
                 CoreWebView2 = new CoreWebView2 { control = this, Environment = environment };
                 if (CoreWebView2InitializationCompleted != null) CoreWebView2InitializationCompleted(this, new CoreWebView2InitializationCompletedEventArgs());
