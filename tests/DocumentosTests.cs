@@ -6,7 +6,7 @@ using Xunit;
 
 namespace FincasBox.Tests
 {
-    /// <summary>Documents of a community (issue 8): imported from chosen files, exported to a folder.</summary>
+    /// <summary>Documents of a community: imported from chosen files, exported to a folder.</summary>
     public class DocumentosTests
     {
         const string ruta = "/tmp/fincasbox/DocumentosTest/";

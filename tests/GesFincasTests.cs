@@ -10,7 +10,7 @@ using Xunit;
 namespace FincasBox.Tests
 {
     /// <summary>
-    /// GesFincas imports (issue 6) from .dbf tables written here, run on Importar's worker as the
+    /// GesFincas imports from .dbf tables written here, run on Importar's worker as the
     /// Importar window runs them.
     /// </summary>
     public class GesFincasTests

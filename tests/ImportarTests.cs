@@ -8,7 +8,7 @@ using Xunit;
 namespace FincasBox.Tests
 {
     /// <summary>
-    /// The Importar window (issue 5) as a person uses it, opened by the portal's message in the main
+    /// The Importar window as a person uses it, opened by the portal's message in the main
     /// window, with the portal stand-in (stubs/Portal) keeping each user's program and folder, and a
     /// FincasPlus database made by ImportsTests' helpers.
     /// </summary>

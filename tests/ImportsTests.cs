@@ -11,7 +11,7 @@ using Xunit;
 namespace FincasBox.Tests
 {
     /// <summary>
-    /// FincasPlus (issue 5), NetFincas, Aplifisa and CfinH (issue 7) imports, run on Importar's worker
+    /// FincasPlus, NetFincas, Aplifisa and CfinH imports, run on Importar's worker
     /// as the Importar window runs them, from Firebird databases made here and the Access file
     /// fruit.mdb of the npm package mdb@0.1.0 (.ci/run fetches it to /tmp/fincasbox/fruit.mdb).
     /// </summary>

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace FincasBox.Tests
 {
-    /// <summary>The windows the portal's messages open (issue 4): the six browsers and CertiPc.</summary>
+    /// <summary>The windows the portal's messages open: the six browsers and CertiPc.</summary>
     public class VentanasTests
     {
         [Fact]
