@@ -732,7 +732,7 @@ namespace FincasBox
                 }
 
                 Directory.Delete(carpetaUserdata2, true);
-                Program.cierreDirecotFincasBox2 = "si";
+                Program.cierreDirectoFincasBox2 = "si";
             }
             catch (Exception)
             {

@@ -74,7 +74,7 @@ namespace FincasBox
             Console.WriteLine("WebView2 Runtime está ya instalado en este equipo con la versión: " + WebView2_Runtime_version_instalada);
             string folder22 = Guid.NewGuid().ToString();
             Program.userDataFolder2 = Path.Combine(Application.StartupPath + "\\profiles_temp\\", folder22);
-            Program.cierreDirecotFincasBox2 = "no";
+            Program.cierreDirectoFincasBox2 = "no";
             string webView2_exe = null;
             var env = await CoreWebView2Environment.CreateAsync(webView2_exe, Program.userDataFolder2);
             await webView22.EnsureCoreWebView2Async(env);
@@ -527,12 +527,12 @@ namespace FincasBox
                 }
                 Directory.Delete(userDataFolder, true);
                 
-                Program.cierreDirecotFincasBox2 = "si"; 
+                Program.cierreDirectoFincasBox2 = "si"; 
                 Program.userDataFolder2 = "";
                 Close();
             }
             catch(Exception ex){
-                Program.cierreDirecotFincasBox2 = "si";
+                Program.cierreDirectoFincasBox2 = "si";
                 Close();
             }
 
@@ -701,7 +701,7 @@ namespace FincasBox
 
         private void FincasBox2_FormClosing(object sender, FormClosingEventArgs e)
         {
-            if(Program.cierreDirecotFincasBox2 == "no")
+            if(Program.cierreDirectoFincasBox2 == "no")
             { 
                 if (e.CloseReason == CloseReason.UserClosing)
                 {

@@ -18,7 +18,7 @@ namespace FincasBox
         public static string version = "61.103";
         public static string postString = string.Format("user={0}&pass={1}&net={2}", "YOUR_USER", "YOUR_PASSWORD", "yes");
         public static bool internet = false;
-        #region Variables_compartudas
+        #region Variables_compartidas
 
         public static string[,] TareasPendientes;
         public static string userLogin = "";
@@ -32,7 +32,7 @@ namespace FincasBox
 
         public static string userDataFolder1 = "";
         public static string userDataFolder2 = "";
-        public static string cierreDirecotFincasBox2 = "no";
+        public static string cierreDirectoFincasBox2 = "no";
         public static string url_tickets = "";
         public static string url_mail = "";
         public static string url_agenda = "";
