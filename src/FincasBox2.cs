@@ -128,8 +128,8 @@ namespace FincasBox
             {
                 if (e.KeyCode == Keys.D1)
                 {
-                    Form form_entreaso = Application.OpenForms.OfType<Form>().Where(pre => pre.Name == "FincasBox").SingleOrDefault();
-                    if (form_entreaso != null)
+                    Form formFincasBox = Application.OpenForms.OfType<Form>().Where(pre => pre.Name == "FincasBox").SingleOrDefault();
+                    if (formFincasBox != null)
                     {
                         Form f = Application.OpenForms["FincasBox"];
                         if (f != null)
@@ -213,29 +213,29 @@ namespace FincasBox
 		private void WebView22_WebMessageReceived(object sender, CoreWebView2WebMessageReceivedEventArgs e){
             
             if (!Program.EsDelPortal(e.Source)) return;
-			FincasBox2.JsonObject productJson = JsonConvert.DeserializeObject<FincasBox2.JsonObject>(e.WebMessageAsJson);
-			Debug.WriteLine(productJson.key);
+			FincasBox2.JsonObject JSON = JsonConvert.DeserializeObject<FincasBox2.JsonObject>(e.WebMessageAsJson);
+			Debug.WriteLine(JSON.key);
             string sn = "";  string cn = ""; string admin_estate_id = "";
             string file = ""; string pass_file = ""; string id = ""; string alert = "";
             string url;
-			switch(productJson.key)
+			switch(JSON.key)
 			{
                 case "btnUrl":
                     Uri targetUri;
-                    if (Uri.TryCreate(productJson.Url, UriKind.Absolute, out targetUri) && (targetUri.Scheme == Uri.UriSchemeHttp || targetUri.Scheme == Uri.UriSchemeHttps))
+                    if (Uri.TryCreate(JSON.Url, UriKind.Absolute, out targetUri) && (targetUri.Scheme == Uri.UriSchemeHttp || targetUri.Scheme == Uri.UriSchemeHttps))
                     {
-                        Process.Start(productJson.Url);
+                        Process.Start(JSON.Url);
                     }
                     break;
                 case "btnpdf":
                         break;
                 case "net_ukcbox":
                         installUkcbox();
-                    file = productJson.File;
-                    pass_file = productJson.Pass_file;
-                    url = productJson.Url;
-                    cn = productJson.Cn;
-                    admin_estate_id = productJson.Admin_estate_id;
+                    file = JSON.File;
+                    pass_file = JSON.Pass_file;
+                    url = JSON.Url;
+                    cn = JSON.Cn;
+                    admin_estate_id = JSON.Admin_estate_id;
                     ProcessStartInfo start = new ProcessStartInfo();
                     start.UseShellExecute = false;
                     start.Arguments = QuoteArgument(admin_estate_id) + " " + QuoteArgument(file) + " " + QuoteArgument(pass_file) + " " + QuoteArgument(url) + " " + QuoteArgument(cn);   //estas se envian como parametros args[0], args[1]...
@@ -245,7 +245,7 @@ namespace FincasBox
                     Process.Start(start);
                     break;
                 case "net_agenda":
-                        Program.url_agenda = productJson.Url;
+                        Program.url_agenda = JSON.Url;
                         Form NewFormAgenda1 = Application.OpenForms.OfType<Form>().Where(pre => pre.Name == "Agenda").SingleOrDefault();
                         if (NewFormAgenda1 != null)
                         {
@@ -265,7 +265,7 @@ namespace FincasBox
                         }
                         break;
                 case "net_manual":
-                        Program.url_manual = productJson.Url;
+                        Program.url_manual = JSON.Url;
                         Form NewFormManual1 = Application.OpenForms.OfType<Form>().Where(pre => pre.Name == "Manual").SingleOrDefault();
                         if (NewFormManual1 != null)
                         {
@@ -285,7 +285,7 @@ namespace FincasBox
                         }
                         break;
                 case "net_editor":
-                        Program.url_editor = productJson.Url;
+                        Program.url_editor = JSON.Url;
                         Form NewFormEditor1 = Application.OpenForms.OfType<Form>().Where(pre => pre.Name == "Editor").SingleOrDefault();
                         if (NewFormEditor1 != null)
                         {
@@ -305,7 +305,7 @@ namespace FincasBox
                         }
                         break;
                 case "net_tickets":
-                        Program.url_tickets = productJson.Url;
+                        Program.url_tickets = JSON.Url;
                         Form NewFormTickets1 = Application.OpenForms.OfType<Form>().Where(pre => pre.Name == "Tickets").SingleOrDefault();
                         if (NewFormTickets1 != null)
                         {
@@ -325,7 +325,7 @@ namespace FincasBox
                         }
                         break;
                 case "btndownload":
-                        string value = productJson.Value;
+                        string value = JSON.Value;
                         Console.WriteLine(value);
                         break;
                 case "importar_comunidades":
@@ -339,12 +339,12 @@ namespace FincasBox
                         newW2.Show();
                         break;
                 case "net_find_certificado":
-                        sn = productJson.Sn;
-                        admin_estate_id = productJson.Admin_estate_id;
-                        file = productJson.File;
-                        pass_file = productJson.Pass_file;
-                        id = productJson.Id;
-                        alert = productJson.Alert;
+                        sn = JSON.Sn;
+                        admin_estate_id = JSON.Admin_estate_id;
+                        file = JSON.File;
+                        pass_file = JSON.Pass_file;
+                        id = JSON.Id;
+                        alert = JSON.Alert;
                         if(alert == "si"){
                             MessageBox.Show(FindCertificadoBySerialNumber(sn, admin_estate_id, file, pass_file, id));
                         }else{
@@ -352,18 +352,18 @@ namespace FincasBox
                         }
                         break;
                 case "net_delete_certificado":
-                        sn = productJson.Sn;
-                        admin_estate_id = productJson.Admin_estate_id;
-                        file = productJson.File;
-                        pass_file = productJson.Pass_file;
-                        id = productJson.Id;
+                        sn = JSON.Sn;
+                        admin_estate_id = JSON.Admin_estate_id;
+                        file = JSON.File;
+                        pass_file = JSON.Pass_file;
+                        id = JSON.Id;
                         MessageBox.Show(DeleteCertificadoBySerialNumber(sn, admin_estate_id, file, pass_file, id));
                         break;
                 case "importar_documentos":
-                        Program.documents_community_id = productJson.documents_community_id;
+                        Program.documents_community_id = JSON.documents_community_id;
 
-                    Form NewFormIntroducir1 = Application.OpenForms.OfType<Form>().Where(pre => pre.Name == "ImportarDocumentos").SingleOrDefault();
-                    if (NewFormIntroducir1 != null)
+                    Form NewFormImportarDocumentos1 = Application.OpenForms.OfType<Form>().Where(pre => pre.Name == "ImportarDocumentos").SingleOrDefault();
+                    if (NewFormImportarDocumentos1 != null)
                     {
                         ImportarDocumentos f = (Application.OpenForms["ImportarDocumentos"]) as ImportarDocumentos;
                         if (f != null)
@@ -373,16 +373,16 @@ namespace FincasBox
                     }
                     else
                     {
-                        ImportarDocumentos NewFormIntroducir2 = new ImportarDocumentos();
-                        NewFormIntroducir2.Show();
+                        ImportarDocumentos NewFormImportarDocumentos2 = new ImportarDocumentos();
+                        NewFormImportarDocumentos2.Show();
                     }
 
                     break;
                 case "exportar_documentos":
-                        Program.documents_community_id = productJson.documents_community_id;
+                        Program.documents_community_id = JSON.documents_community_id;
 
-                    Form NewFormIntroducir3 = Application.OpenForms.OfType<Form>().Where(pre => pre.Name == "ExportarDocumentos").SingleOrDefault();
-                    if (NewFormIntroducir3 != null)
+                    Form NewFormExportarDocumentos1 = Application.OpenForms.OfType<Form>().Where(pre => pre.Name == "ExportarDocumentos").SingleOrDefault();
+                    if (NewFormExportarDocumentos1 != null)
                     {
                         ExportarDocumentos f = (Application.OpenForms["ExportarDocumentos"]) as ExportarDocumentos;
                         if (f != null)
@@ -392,8 +392,8 @@ namespace FincasBox
                     }
                     else
                     {
-                        ExportarDocumentos NewFormIntroducir4 = new ExportarDocumentos();
-                        NewFormIntroducir4.Show();
+                        ExportarDocumentos NewFormExportarDocumentos2 = new ExportarDocumentos();
+                        NewFormExportarDocumentos2.Show();
                     }
                     break;
                 case "net_certibox":
@@ -417,7 +417,7 @@ namespace FincasBox
                     }
                     break;
                 case "net_mail":
-                        Program.url_mail = productJson.Url;
+                        Program.url_mail = JSON.Url;
                         Form NewFormMail1 = Application.OpenForms.OfType<Form>().Where(pre => pre.Name == "Mail").SingleOrDefault();
                         if (NewFormMail1 != null)
                         {
@@ -437,7 +437,7 @@ namespace FincasBox
                         }
                         break;
                 case "net_web":
-                    Program.url_web = productJson.Url;
+                    Program.url_web = JSON.Url;
                     Form NewFormWeb1 = Application.OpenForms.OfType<Form>().Where(pre => pre.Name == "Web").SingleOrDefault();
                     if (NewFormWeb1 != null)
                     {
@@ -509,7 +509,7 @@ namespace FincasBox
 
                 uint browserProcessId = webView22.CoreWebView2.BrowserProcessId;
                 string userDataFolder = webView22.CoreWebView2.Environment.UserDataFolder;
-                int timeout = 10;
+                int millisegundos = 10;
                 this.Cursor = Cursors.WaitCursor;
                 webView22.Dispose();
 
@@ -517,13 +517,13 @@ namespace FincasBox
                 {
                     try
                     {
-                        if (Process.GetProcessById(Convert.ToInt32(browserProcessId)) == null || timeout >= 15000) { break; };
+                        if (Process.GetProcessById(Convert.ToInt32(browserProcessId)) == null || millisegundos >= 15000) { break; };
                     }
                     catch
                     {
                         break;
                     }
-                    Thread.Sleep(10); timeout+=10;
+                    Thread.Sleep(10); millisegundos+=10;
                 }
                 Directory.Delete(userDataFolder, true);
                 
