@@ -71,10 +71,10 @@ namespace FincasBox
             else
             {
                 DataTable table = new DataTable();
-                OdbcConnection cnHour = new OdbcConnection(cadena(strFileName));
-                cnHour.Open();
-                new OdbcDataAdapter("SELECT * FROM [" + strTable + "]", cnHour).Fill(table);
-                cnHour.Close();
+                OdbcConnection cn = new OdbcConnection(cadena(strFileName));
+                cn.Open();
+                new OdbcDataAdapter("SELECT * FROM [" + strTable + "]", cn).Fill(table);
+                cn.Close();
                 NetFincas.guardar_tabla(table, "z_cfinh_" + strTable);
             }
         }

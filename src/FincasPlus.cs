@@ -142,12 +142,12 @@ namespace FincasBox
                 // Opens the local Firebird server on port 3050 with dialect 3. Charset NONE passes
                 // text bytes without transliteration.
                 string connectionString = @"User=SYSDBA;Password=masterkey;Database=" + strFileName + @";DataSource=localhost;Port=3050;Dialect=3;Charset=NONE;Role=;Connection lifetime=1500;Pooling=true;MinPoolSize=0;MaxPoolSize=50;Packet Size=8192;ServerType=0; ConnectionTimeout=1500";
-                using FbConnection cnHour = new FbConnection(connectionString);
-                cnHour.Open();
+                using FbConnection cn = new FbConnection(connectionString);
+                cn.Open();
 
                 //We create SQL command
                 query = "SELECT * FROM " + strTable;
-                using FbDataAdapter adpt = new FbDataAdapter(query, cnHour);
+                using FbDataAdapter adpt = new FbDataAdapter(query, cn);
                 using FbCommandBuilder builder = new FbCommandBuilder(adpt);
 
                 //Fill dataset

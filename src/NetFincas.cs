@@ -73,9 +73,9 @@ namespace FincasBox
             else
             {
                 DataTable table = new DataTable();
-                using (FbConnection cnHour = new FbConnection(cadena(strFileName)))
+                using (FbConnection cn = new FbConnection(cadena(strFileName)))
                 {
-                    new FbDataAdapter("SELECT * FROM \"" + strTable + "\"", cnHour).Fill(table);
+                    new FbDataAdapter("SELECT * FROM \"" + strTable + "\"", cn).Fill(table);
                 }
                 guardar_tabla(table, prefijo + strTable);
             }
