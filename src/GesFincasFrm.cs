@@ -333,7 +333,7 @@ namespace FincasBox
 			string name_comunidades = "comuni";
 			string name_comunidades2 = name_comunidades + ".dbf";
 			string vfp_file = Program.ruta_software + "\\\\" + name_comunidades2;
-			string codigo_ejercicio = "";
+			string codigo_unicont = "";
 			string unicont;
 			int iunicont;
 			string carpeta_contabilidad;
@@ -391,25 +391,24 @@ namespace FincasBox
 							Importar.bw.ReportProgress(0);
 							return;
 						}
-						codigo_ejercicio = row1["NUMCOMU"].ToString();
-						numcomu = codigo_ejercicio;
+						numcomu = row1["NUMCOMU"].ToString();
 
-						codigo_ejercicio = row1["UNICONT"].ToString();
-						unicont = codigo_ejercicio;
+						codigo_unicont = row1["UNICONT"].ToString();
+						unicont = codigo_unicont;
 						// Pads the accounting unit to three digits for the folder name. 7 becomes
 						// "007" because both checks apply, 42 becomes "042", and 150 stays "150",
 						// giving e.g. "007CONT".
-						iunicont = Convert.ToInt32(codigo_ejercicio);
+						iunicont = Convert.ToInt32(codigo_unicont);
 						if (iunicont < 10)
 						{
-							codigo_ejercicio = "0" + codigo_ejercicio;
+							codigo_unicont = "0" + codigo_unicont;
 						}
 						if (iunicont < 100)
 						{
-							codigo_ejercicio = "0" + codigo_ejercicio;
+							codigo_unicont = "0" + codigo_unicont;
 						}
 
-						carpeta_contabilidad = Program.ruta_software + "\\\\" + codigo_ejercicio + "CONT";
+						carpeta_contabilidad = Program.ruta_software + "\\\\" + codigo_unicont + "CONT";
 
 						// RELCONT2
 						comunidad_ejercicio = dame_file_ejercicio(unicont);
