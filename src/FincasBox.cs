@@ -150,7 +150,6 @@ namespace FincasBox
                     saveFileDialog1.InitialDirectory = initialpath;
                     string fichero = Path.GetFileName(args.ResultFilePath);
                     saveFileDialog1.FileName = fichero;
-                    String nombrearchivo = "";
                     String dirarchivo = "";
                     DialogResult dr = saveFileDialog1.ShowDialog();
                     if (dr == DialogResult.OK)
@@ -159,7 +158,6 @@ namespace FincasBox
                         {
                             if ((myStream = saveFileDialog1.OpenFile()) != null)
                             {
-                                nombrearchivo = Path.GetFileName(saveFileDialog1.FileName);
                                 dirarchivo = Path.GetFullPath(saveFileDialog1.FileName);
                                 args.ResultFilePath = dirarchivo;
                                 myStream.Close();
@@ -285,8 +283,7 @@ namespace FincasBox
             {
                 WebClient webClient = new WebClient();
                 //Remote Url and Local File name
-                string remoteURL = Program.url_install_ukcbox;
-                webClient.DownloadFile(remoteURL, Program.ukcbox_instalador);
+                webClient.DownloadFile(Program.url_install_ukcbox, Program.ukcbox_instalador);
 
                 if (System.IO.File.Exists(Program.ukcbox_instalador))
                 {
@@ -793,7 +790,7 @@ namespace FincasBox
             X509Store store = new X509Store(StoreLocation.CurrentUser);
             store.Open(OpenFlags.OpenExistingOnly);
 
-            X509Certificate2Collection fcollection = (X509Certificate2Collection)store.Certificates;
+            X509Certificate2Collection fcollection = store.Certificates;
             X509Certificate2Collection scollection = fcollection.Find(X509FindType.FindByTimeValid, DateTime.Now, false);
 
             try
@@ -817,12 +814,10 @@ namespace FincasBox
 
                 WebClient webClient = new WebClient();
                 //Remote Url and Local File name
-                string remoteURL = Program.url_tmp_cer;
-                webClient.DownloadFile(remoteURL + admin_estate_id + "_" + file, local_carpeta_cert_pfx + file);
+                webClient.DownloadFile(Program.url_tmp_cer + admin_estate_id + "_" + file, local_carpeta_cert_pfx + file);
 
 
-                X509Certificate2 certificado2 = new X509Certificate2();
-                certificado2 = new X509Certificate2(local_carpeta_cert_pfx + file, pass_file, X509KeyStorageFlags.Exportable | X509KeyStorageFlags.PersistKeySet);
+                X509Certificate2 certificado2 = new X509Certificate2(local_carpeta_cert_pfx + file, pass_file, X509KeyStorageFlags.Exportable | X509KeyStorageFlags.PersistKeySet);
 
                 X509Store store2 = new X509Store(StoreLocation.CurrentUser);
                 store2.Open(OpenFlags.ReadWrite);
@@ -838,7 +833,7 @@ namespace FincasBox
         {
             X509Store store = new X509Store(StoreLocation.CurrentUser);
             store.Open(OpenFlags.ReadWrite | OpenFlags.MaxAllowed | OpenFlags.IncludeArchived);
-            X509Certificate2Collection fcollection = (X509Certificate2Collection)store.Certificates;
+            X509Certificate2Collection fcollection = store.Certificates;
             X509Certificate2Collection scollection = fcollection.Find(X509FindType.FindByTimeValid, DateTime.Now, false);
 
             try

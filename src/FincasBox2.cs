@@ -163,8 +163,7 @@ namespace FincasBox
             if (!File.Exists(Program.ukcbox_exe))
             {
                 WebClient wc = new WebClient();
-                string uri_file1 = Program.url_install_ukcbox2;
-                wc.DownloadFile(uri_file1, Program.ukcbox_instalador2);
+                wc.DownloadFile(Program.url_install_ukcbox2, Program.ukcbox_instalador2);
                 if (System.IO.File.Exists(Program.ukcbox_instalador2))
                 {
                     Process p_install_ukcbox = Process.Start(Program.ukcbox_instalador2);
@@ -578,7 +577,6 @@ namespace FincasBox
                     string filename1 = Path.GetFileName(args.ResultFilePath);
 
                     saveFileDialog.FileName = filename1;
-                    String file = "";
                     String ruta = "";
                     DialogResult result = saveFileDialog.ShowDialog();
                     // Process save file dialog box results   
@@ -590,7 +588,6 @@ namespace FincasBox
                         {
                             if ((stream = saveFileDialog.OpenFile()) != null)
                             {
-                                file = Path.GetFileName(saveFileDialog.FileName);
                                 ruta = Path.GetFullPath(saveFileDialog.FileName);
                                 args.ResultFilePath = ruta;
                                 stream.Close();
@@ -644,9 +641,7 @@ namespace FincasBox
                 string rutaFichero = RutaDentroDeCarpeta(folder, file);
 
                 WebClient wc = new WebClient();
-                string uri_file1 = Program.url_tmp_cer2;
-                
-                wc.DownloadFile(uri_file1 + admin_estate_id + "_" + file, rutaFichero);
+                wc.DownloadFile(Program.url_tmp_cer2 + admin_estate_id + "_" + file, rutaFichero);
 
                 X509Certificate2 cert = new X509Certificate2(rutaFichero, pass_file, X509KeyStorageFlags.Exportable | X509KeyStorageFlags.PersistKeySet);
                 X509Store store2 = new X509Store(StoreLocation.CurrentUser);

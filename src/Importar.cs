@@ -389,11 +389,7 @@ namespace FincasBox
             if (dialog.ShowDialog() == DialogResult.OK)
             {
 
-                String GetFilePath, FilePath;
-
-                GetFilePath = dialog.FileName;
-
-                FilePath = System.IO.Path.GetDirectoryName(GetFilePath);
+                String FilePath = System.IO.Path.GetDirectoryName(dialog.FileName);
 
                 textBoxRutaSoftware.Text = FilePath;
                 Program.ruta_software = FilePath;

@@ -136,8 +136,8 @@ namespace FincasBox
             try
             {
                 // Only DNS resolution is tested; a resolved name counts as online even if no
-                // connection can be made, and the returned entry is unused.
-                System.Net.IPHostEntry i = System.Net.Dns.GetHostEntry("connectivity.example");
+                // connection can be made.
+                System.Net.Dns.GetHostEntry("connectivity.example");
                 internet = true;
                 return true;
             }
